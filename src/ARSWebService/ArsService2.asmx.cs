@@ -446,7 +446,7 @@ namespace ARSWebService
                     infoModel.TimeDianId = xmlDoc.SelectSingleNode("/data/AppointmentTimeId").InnerText;
                     infoModel.RegisterTime2 = Convert.ToDateTime(xmlDoc.SelectSingleNode("/data/AppointmentLongTime").InnerText);
                     infoModel.AppointTypeId = Convert.ToInt32(xmlDoc.SelectSingleNode("/data/AppointmentType").InnerText);
-                    bResult = Boolean.Parse(bllInfo.InsertPatInfoForHasCard(infoModel, "0", "").Split('|')[0]);
+                    bResult = bllInfo.InsertPatInfoForHasCard(infoModel, "0", "").Split('|')[0] == "1";
 
                 }
                 else

@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Web;
 using System.Xml;
 using ZYUtilTools;
-using ZYUtilTools.UserPSModleCheck;
 
 namespace ARSWebService
 {

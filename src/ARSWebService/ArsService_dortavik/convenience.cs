@@ -1,17 +1,6 @@
 using Common;
-using Common.Enum;
 using ZYHISBLLComm.ARS;
 using Model.AppointmentRegister;
-using Model.QueueRegister;
-using Model.SchBasic;
-using Model.SchBasicAssistant;
-using Model.SchBasicDept;
-using Model.SchBasicDeptScheduling;
-using Model.SchBasicDoc;
-using Model.SchBasicDoctorType;
-using Model.SchBasicRegister;
-using Model.SchBasicSchedulingManage;
-using Model.SchInterfaceLog;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,18 +8,13 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.ServiceModel.Channels;
 using System.Text;
-using ZYARSDAL.ARS;
 using Model;
 using System.Xml;
-using ZYARSBLL.Register;
 using ZYARSBLL.COMM;
-using Common.Base;
 using Common.Config;
 using Common.DEPT;
-using Common.Sch;
 using ZYARSBLL;
 using ZYARSDAL;
-using ZYARSDAL.COMM;
 using ZYUtilTools;
 
 namespace ARSWebService.ArsService_dortavik

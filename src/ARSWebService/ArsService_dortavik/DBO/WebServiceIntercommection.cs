@@ -132,7 +132,7 @@ namespace ARSWebService.ArsService_dortavik.DBO
                         // The XML is turned into JSON with Json.NET and embedded raw as the
                         // message value. The action string is not JSON-escaped, so it must contain
                         // no quotes.
-                        string JSON= ZYUtilTools.Newtonsoft.Json.JsonConvert.SerializeXmlNode(xmlRoot);
+                        string JSON= Newtonsoft.Json.JsonConvert.SerializeXmlNode(xmlRoot);
                         
                         byte[] postData =ChangeCode.GetBytes(
                             @"{""action"":""" + action + @""",""message"":" + JSON + "}"); ; 

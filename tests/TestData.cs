@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using Common.DataBase;
+using ZYUtilTools;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// A hospital of its own for one test: a department, a doctor and one schedule with its time points.
+    /// </summary>
+    public class Fixture
+    {
+        public string HospitalId, HospitalMark, DeptId, DeptCode, DeptName, DocId, DocCode, DocName;
+        public int ScheduleId;
+        public DateTime WorkDate;
+        public List<int> TimeDianIds = new List<int>();
+    }
+
+    public static class TestData
+    {
+        private static int counter;
+
+        /// <summary>
+        /// A name no other test uses in this database.
+        /// </summary>
+        public static string Unique(string prefix)
+        {
+            return prefix + DateTime.Now.ToString("HHmmss") + (++counter);
+        }
+
+        public static void Exec(string sql, params object[] args)
+        {
+            Transfer.Execute(sql, args);
+        }
+
+        public static object Scalar(string sql, params object[] args)
+        {
+            return Transfer.Scalar(sql, args);
+        }
+
+        public static DateTime Now
+        {
+            get { return DataBaseInfo.GetDataBaseNow(); }
+        }
+
+        /// <summary>
+        /// Cycle 1 is 上午 08:00-12:00 and cycle 2 下午 14:00-17:30.
+        /// </summary>
+        public static void EnsureCycles()
+        {
+            Exec("INSERT INTO MASSUN.REGISTER_CYCLE (CYCLE_ID, CYCLE_NAME, CYCLE_START, CYCLE_END) VALUES (1, '上午', '08:00', '12:00'), (2, '下午', '14:00', '17:30') ON CONFLICT DO NOTHING");
+        }
+
+        /// <summary>
+        /// A new hospital, department and doctor with a schedule daysAhead days from the database's today
+        /// in the given cycle, with a time point at each of the given times (08:00, 08:30, 09:00 if none).
+        /// </summary>
+        public static Fixture NewFixture(int daysAhead = 1, int cycleId = 1, params string[] times)
+        {
+            EnsureCycles();
+            Fixture f = new Fixture();
+            f.HospitalId = Unique("H");
+            f.HospitalMark = Unique("HM");
+            f.DeptId = Unique("D");
+            f.DeptCode = Unique("DC");
+            f.DeptName = "内科" + f.DeptCode;
+            f.DocId = Unique("U");
+            f.DocCode = Unique("UC");
+            f.DocName = "张医生" + f.DocCode;
+            f.WorkDate = Now.Date.AddDays(daysAhead);
+            Exec("INSERT INTO MASSUN.HOSPITAL (HOSPITAL_ID, HOSPITAL_MARK, HOSPITAL_NAME) VALUES (@p0, @p1, '测试医院')", f.HospitalId, f.HospitalMark);
+            Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES (@p0, @p1, @p2, @p3)", f.DeptId, f.HospitalId, f.DeptCode, f.DeptName);
+            Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME, POST_TITLE_NAME) VALUES (@p0, @p1, @p2, @p3, @p4, '主任医师')", f.DocId, f.HospitalId, f.DeptId, f.DocCode, f.DocName);
+            f.ScheduleId = AddSchedule(f, f.WorkDate, cycleId, times.Length == 0 ? new[] { "08:00", "08:30", "09:00" } : times);
+            return f;
+        }
+
+        /// <summary>
+        /// Another schedule of the fixture's doctor; its time point ids are added to f.TimeDianIds.
+        /// </summary>
+        public static int AddSchedule(Fixture f, DateTime workDate, int cycleId, params string[] times)
+        {
+            int scheduleId = Convert.ToInt32(Scalar("INSERT INTO MASSUN.WATCH_SCHEDULE (DEPT_ID, USER_SYS_ID, WORK_DATE, CYCLE_ID, APPOINTMENT_LIMITS, PRICE_SECOND) VALUES (@p0, @p1, @p2, @p3, @p4, 12.5) RETURNING WATCH_SCHEDULE_ID",
+                f.DeptId, f.DocId, workDate.Date, cycleId, times.Length));
+            for (int i = 0; i < times.Length; i++)
+            {
+                f.TimeDianIds.Add(Convert.ToInt32(Scalar("INSERT INTO MASSUN.TIME_DIAN (WATCH_SCHEDULE_ID, TIME_DIAN, ORDER_NO) VALUES (@p0, @p1::TIME, @p2) RETURNING AUTO_ID", scheduleId, times[i], i + 1)));
+            }
+            return scheduleId;
+        }
+
+        /// <summary>
+        /// Sets one key of a config document, e.g. SetConfig("ARS_CONFIG", "AppointmentConfig", "InterfaceDeptAlias", "1").
+        /// </summary>
+        public static void SetConfig(string table, string configName, string key, string value)
+        {
+            XmlDocument doc = DataBaseInfo.GetConfig("MASSUN.MASSUN." + table, configName);
+            if (doc == null)
+            {
+                doc = new XmlDocument();
+                doc.LoadXml("<root/>");
+            }
+            XmlNode node = doc.SelectSingleNode("/root/" + key) ?? doc.DocumentElement.AppendChild(doc.CreateElement(key));
+            node.InnerText = value;
+            Exec("INSERT INTO MASSUN." + table + " (CONFIG_NAME, CONFIG_VALUE) VALUES (@p0, @p1) ON CONFLICT (CONFIG_NAME) DO UPDATE SET CONFIG_VALUE = EXCLUDED.CONFIG_VALUE", configName, doc.OuterXml);
+        }
+
+        /// <summary>
+        /// The inner text of the first node the XPath finds in an XML answer, or null.
+        /// </summary>
+        public static string Xml(string xml, string xpath)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            XmlNode node = doc.SelectSingleNode(xpath);
+            return node == null ? null : node.InnerText;
+        }
+    }
+}
