@@ -17,9 +17,13 @@ namespace ZYHISBLLComm.ARS
         {
         }
 
+        /// <summary>
+        /// 按医院标识取医院ID，未知标识返回 ""
+        /// </summary>
         public string GetHospitalIdByMark(string hospitalMark)
         {
-            throw new NotImplementedException();
+            object hospitalId = Transfer.Scalar("SELECT HOSPITAL_ID FROM MASSUN.HOSPITAL WHERE HOSPITAL_MARK = @p0", hospitalMark);
+            return hospitalId == null ? "" : hospitalId.ToString();
         }
 
         public string GetTimeDianIdByDeptId(string docSysId, string deptId, string startTime, string endTime, string serviceDate)
