@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using System.Xml;
 using Common.DataBase;
 using ZYUtilTools;
@@ -22,6 +26,8 @@ namespace Tests
     public static class TestData
     {
         private static int counter;
+
+        private static readonly List<Process> stubs = new List<Process>();
 
         /// <summary>
         /// A name no other test uses in this database.
@@ -117,6 +123,46 @@ namespace Tests
             doc.LoadXml(xml);
             XmlNode node = doc.SelectSingleNode(xpath);
             return node == null ? null : node.InnerText;
+        }
+
+        /// <summary>
+        /// Starts the stand-in stubs/script on the port unless something answers there; it stops when the tests end.
+        /// </summary>
+        public static void StartStub(string script, int port)
+        {
+            if (Answers(port))
+            {
+                return;
+            }
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BackEnd.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            // sh stops the stand-in when its stdin, held by this process, closes
+            stubs.Add(Process.Start(new ProcessStartInfo("sh", "-c \"python3 stubs/" + script + " --port " + port + " & read x; kill $!\"")
+            {
+                WorkingDirectory = root, UseShellExecute = false, RedirectStandardInput = true
+            }));
+            for (int i = 0; i < 50 && !Answers(port); i++)
+            {
+                Thread.Sleep(100);
+            }
+        }
+
+        private static bool Answers(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
     }
 }

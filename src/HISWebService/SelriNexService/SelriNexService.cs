@@ -50,8 +50,7 @@ namespace HISWebService.SelriNexService
         public string getHosinfo()
         {
             ZYHISBLLComm.WebServiceForSelriNex wsForSelriNex = new ZYHISBLLComm.WebServiceForSelriNex(hisDataObj);
-            wsForSelriNex.getHosinfo();
-            return "";
+            return wsForSelriNex.getHosinfo();
         }
 
         /// <summary>
@@ -160,6 +159,7 @@ namespace HISWebService.SelriNexService
                 dic.Add(info.userSysId, info.deptId);
             }
             ZYARSBLL.COMM.FaceOutWatchSchedule dal = new ZYARSBLL.COMM.FaceOutWatchSchedule(hisDataObj);
+            dal.AddScheduling(dic, paramSched);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Common;
 using Model.AppointmentRegister;
+using Npgsql;
 using ZYUtilTools;
 
 namespace ZYARSBLL.ARS
@@ -18,24 +19,62 @@ namespace ZYARSBLL.ARS
         {
         }
 
+        /// <summary>
+        /// 有卡预约，成功返回 "1|预约ID"，时点不可用返回 ""
+        /// </summary>
         public string InsertPatInfoForHasCard(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            throw new NotImplementedException();
+            return Insert(info, info.OutPatId);
         }
 
+        /// <summary>
+        /// 无卡预约，成功返回 "1|预约ID"，时点不可用返回 ""
+        /// </summary>
         public string InsertPatInfoForUnHasCard(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            throw new NotImplementedException();
+            return Insert(info, "-1");
         }
 
         public string InsertPatInfoForHasCardForHLHT(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            throw new NotImplementedException();
+            return InsertPatInfoForHasCard(info, isSendMobileMsg, deptId);
         }
 
         public string InsertPatInfoForUnHasCardForHLHT(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            throw new NotImplementedException();
+            return InsertPatInfoForUnHasCard(info, isSendMobileMsg, deptId);
+        }
+
+        /// <summary>
+        /// 预约时点 info.TimeDianId：写入一条预约挂号记录；姓名为空时取病人档案的姓名
+        /// </summary>
+        private string Insert(RegisterInfo info, string outPatId)
+        {
+            if (Transfer.Scalar("SELECT 1 FROM MASSUN.TIME_DIAN T WHERE T.AUTO_ID = @p0::INT AND NOT T.FLAG_INVALID AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2')", info.TimeDianId) == null)
+            {
+                return "";
+            }
+            info.RegisterId = Transfer.Scalar("SELECT NEXTVAL('MASSUN.REGISTER_REGISTER_ID_SEQ')").ToString();
+            object[] args = { info.RegisterId, info.TimeDianId, info.DocId, outPatId, info.RegisterCardId, info.IdCard, info.RegisterName,
+                info.RegisterSex, info.RegisterBirth, info.RegisterPro, info.RegisterAddress, info.RegisterUnit, info.RegisterMobile, info.RegisterHomePhone,
+                info.AppointorMobile, info.RelationShip, info.RecordId, info.nCoV2019, info.AppointmentSource, info.AppointTypeId, info.RegisterTime, hisDataObj.UserSysId };
+            try
+            {
+                Write("INSERT INTO MASSUN.REGISTER (REGISTER_ID, HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, OUT_PAT_ID, REGISTER_CARD_ID, ID_CARD, REGISTER_NAME, "
+                    + "REGISTER_SEX, REGISTER_BIRTH, REGISTER_PRO, REGISTER_ADDRESS, REGISTER_UNIT, REGISTER_MOBILE, REGISTER_HOME_PHONE, "
+                    + "APPOINTOR_MOBILE, RELATION_SHIP, RECORD_ID, NCOV2019, APPOINTMENT_SOURCE, APPOINT_TYPE_ID, REGISTER_TIME, CREATE_USER) "
+                    + "SELECT @p0::INT, D.HOSPITAL_ID, W.DEPT_ID, @p2, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, @p3, @p4, @p5, "
+                    + "COALESCE(NULLIF(@p6, ''), (SELECT P.PAT_NAME FROM MASSUN.OUT_PAT P WHERE P.OUT_PAT_ID = @p3), ''), "
+                    + "@p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19, @p20, @p21 "
+                    + "FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
+                    + "JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID WHERE T.AUTO_ID = @p1::INT",
+                    Array.ConvertAll(args, a => a ?? ""));
+            }
+            catch (PostgresException ex) when (ex.SqlState == "23505")
+            {
+                return "";
+            }
+            return "1|" + info.RegisterId;
         }
     }
 }

@@ -26,24 +26,53 @@ namespace ZYHISBLLComm.ARS
             return hospitalId == null ? "" : hospitalId.ToString();
         }
 
+        /// <summary>
+        /// 医生在该科室该日 startTime 至 endTime（为空同 startTime）之间第一个未被预约的有效时点ID，没有返回 ""
+        /// </summary>
         public string GetTimeDianIdByDeptId(string docSysId, string deptId, string startTime, string endTime, string serviceDate)
         {
-            throw new NotImplementedException();
+            object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID::TEXT FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
+                + "WHERE W.USER_SYS_ID = @p0 AND W.DEPT_ID = @p1 AND W.WORK_DATE = @p4::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p2::TIME AND @p3::TIME "
+                + "AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
+                docSysId, deptId, startTime, endTime == "" ? startTime : endTime, serviceDate);
+            return timeDianId == null ? "" : timeDianId.ToString();
         }
 
+        /// <summary>
+        /// 科室任一医生该日 startTime 至 endTime 之间第一个未被预约的有效时点ID，没有返回 ""
+        /// </summary>
         public string GetTimeDianIdByDeptId(string deptId, string startTime, string endTime, string appointmentDate)
         {
-            throw new NotImplementedException();
+            object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID::TEXT FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
+                + "WHERE W.DEPT_ID = @p0 AND W.WORK_DATE = @p3::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p1::TIME AND @p2::TIME "
+                + "AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
+                deptId, startTime, endTime, appointmentDate);
+            return timeDianId == null ? "" : timeDianId.ToString();
         }
 
+        /// <summary>
+        /// 记下预约平台无卡患者的基本信息（按平台预约ID，已有则不变）
+        /// </summary>
         public bool InsertPatInfoForUnHasCard(string appointmentId, string certificateNo, string name, string sex, string birthday, string address, string cardType, string cardNo, string phone, string tel)
         {
-            throw new NotImplementedException();
+            Write("INSERT INTO MASSUN.APPOINT_PAT_INFO (APPOINTMENT_ID, CERTIFICATE_NO, PAT_NAME, SEX, PHONE, TEL) VALUES (@p0, @p1, @p2, @p3, @p4, @p5) ON CONFLICT DO NOTHING",
+                appointmentId, certificateNo, name, sex, phone, tel);
+            return true;
         }
 
+        /// <summary>
+        /// 把平台预约写成该时点的预约挂号记录；医生、科室、医院取自时点的排班，同一平台预约只写一次
+        /// </summary>
         public bool InsertRealCountForDoc(string appointmentId, string certificateNo, string docId, string appointmentDate, string startTime, string deptId, string appointmentSource, string timeDianId)
         {
-            throw new NotImplementedException();
+            int source;
+            Write("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, REGISTER_TIME, ID_CARD, REGISTER_NAME, REGISTER_SEX, "
+                + "REGISTER_MOBILE, REGISTER_HOME_PHONE, APPOINTMENT_SOURCE, PLATFORM_APPOINTMENT_ID) "
+                + "SELECT D.HOSPITAL_ID, W.DEPT_ID, W.USER_SYS_ID, T.AUTO_ID, @p2::DATE + T.TIME_DIAN, 'SelriNex', @p1, P.PAT_NAME, P.SEX, P.PHONE, P.TEL, @p3, @p0 "
+                + "FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID "
+                + "JOIN MASSUN.APPOINT_PAT_INFO P ON P.APPOINTMENT_ID = @p0 WHERE T.AUTO_ID = @p4::INT ON CONFLICT DO NOTHING",
+                appointmentId, certificateNo, appointmentDate, int.TryParse(appointmentSource, out source) ? source : 0, timeDianId);
+            return true;
         }
     }
 }

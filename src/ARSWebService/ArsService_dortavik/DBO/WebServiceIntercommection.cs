@@ -158,6 +158,7 @@ namespace ARSWebService.ArsService_dortavik.DBO
                     Stream stream = response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, System.Text.Encoding.UTF8);
                     HttpResult = sr.ReadToEnd();
+                    response.Close();
                     #endregion 
                 }
                 return HttpResult;
