@@ -112,14 +112,17 @@ namespace Tests
         {
             Platform.Ensure();
             DateTime day = TestData.Now.Date.AddDays(4);
-            string date = day.ToString("yyyy-MM-dd"), idCard = TestData.Unique("ID");
-            int point = Platform.TimePoint("SNU01", "SND01", day, "08:40");
+            string date = day.ToString("yyyy-MM-dd"), idCard = TestData.Unique("ID"), idCard2 = TestData.Unique("ID");
+            int point = Platform.TimePoint("SNU01", "SND01", day, "08:40"), point2 = Platform.TimePoint("SNU01", "SND01", day, "08:50");
             SelriNexService service = new SelriNexService();
             Assert.True(service.AppointmentNotOwer(Jgdm, "2", Pat, PatPw, "", "PB006", "钱七", "1", "", "", "", "1", idCard, "", "137", ""));
+            Assert.True(service.AppointmentNotOwer(Jgdm, "2", Pat, PatPw, "", "PB006", "孙八", "1", "", "", "", "1", idCard2, "", "136", ""));
             Assert.Equal("未获取到预约记录！", service.getBespOrderHis(date, date, "2", ""));
             Assert.Null(TestData.Scalar("SELECT REGISTER_ID FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point));
+            // one pull commits both bookings of the period at once: each gets its own time point
             Assert.Equal("", service.getBespOrderHis(date, date, "0", ""));
             Assert.Equal(idCard, TestData.Scalar("SELECT ID_CARD FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point));
+            Assert.Equal(idCard2, TestData.Scalar("SELECT ID_CARD FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point2));
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace ZYARSBLL
         }
 
         /// <summary>
-        /// 日期范围内有排班的科室，每个科室、日期、诊次一行，COUNTS 为限号数之和
+        /// 日期范围内有排班的未作废科室，每个科室、日期、诊次一行，COUNTS 为限号数之和
         /// </summary>
         public DataSet GetCanAppointmentDepts(string hosId, DateTime dateFrom, DateTime dateTo)
         {
@@ -34,13 +34,13 @@ namespace ZYARSBLL
                 FROM MASSUN.WATCH_SCHEDULE W
                 JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID
                 JOIN MASSUN.REGISTER_CYCLE C ON C.CYCLE_ID = W.CYCLE_ID
-                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
+                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND NOT D.FLAG_INVALID AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
                 GROUP BY D.DEPT_ID, W.WORK_DATE, C.CYCLE_ID
                 ORDER BY D.DEPT_CODE, W.WORK_DATE, C.CYCLE_START", hosId, dateFrom, dateTo);
         }
 
         /// <summary>
-        /// 日期范围内医生的排班，每个排班一行，COUNTS 为限号数
+        /// 日期范围内未作废医生与科室的排班，每个排班一行，COUNTS 为限号数
         /// </summary>
         public DataSet GetCanAppointmentDocs(string hosId, DateTime dateFrom, DateTime dateTo)
         {
@@ -51,7 +51,7 @@ namespace ZYARSBLL
                 JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID
                 JOIN MASSUN.SYS_USER U ON U.USER_SYS_ID = W.USER_SYS_ID
                 JOIN MASSUN.REGISTER_CYCLE C ON C.CYCLE_ID = W.CYCLE_ID
-                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
+                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND NOT D.FLAG_INVALID AND NOT U.FLAG_INVALID AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
                 ORDER BY W.WORK_DATE, C.CYCLE_START, D.DEPT_CODE, U.USER_CODE", hosId, dateFrom, dateTo);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Common;
 using ZYUtilTools;
 
@@ -9,6 +10,11 @@ namespace ZYHISBLLComm.ARS
     /// </summary>
     public class AppointmentBL : AbstractBLL
     {
+        /// <summary>
+        /// 本对象已分出的时点：写入排队未提交时，它们在库中仍显示为空闲
+        /// </summary>
+        private readonly List<int> givenTimeDianIds = new List<int>();
+
         public AppointmentBL(HISDataObj hisDataObj) : base(null, hisDataObj)
         {
         }
@@ -39,15 +45,20 @@ namespace ZYHISBLLComm.ARS
         }
 
         /// <summary>
-        /// 科室任一医生该日 startTime 至 endTime 之间第一个未被预约的有效时点ID，没有返回 ""
+        /// 科室任一医生该日 startTime 至 endTime 之间第一个未被预约、本对象也未分出的有效时点ID，没有返回 ""
         /// </summary>
         public string GetTimeDianIdByDeptId(string deptId, string startTime, string endTime, string appointmentDate)
         {
-            object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID::TEXT FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
-                + "WHERE W.DEPT_ID = @p0 AND W.WORK_DATE = @p3::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p1::TIME AND @p2::TIME "
+            object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
+                + "WHERE W.DEPT_ID = @p0 AND W.WORK_DATE = @p3::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p1::TIME AND @p2::TIME AND NOT T.AUTO_ID = ANY(@p4) "
                 + "AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
-                deptId, startTime, endTime, appointmentDate);
-            return timeDianId == null ? "" : timeDianId.ToString();
+                deptId, startTime, endTime, appointmentDate, givenTimeDianIds.ToArray());
+            if (timeDianId == null)
+            {
+                return "";
+            }
+            givenTimeDianIds.Add((int)timeDianId);
+            return timeDianId.ToString();
         }
 
         /// <summary>
