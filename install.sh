@@ -2,7 +2,7 @@
 # Installs the Debian packages the program needs, where they are missing.
 set -euo pipefail
 need=""
-for p in mono-complete mono-fastcgi-server4 nginx postgresql; do
+for p in mono-complete mono-fastcgi-server4 nginx postgresql curl; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
