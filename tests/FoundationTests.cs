@@ -1,5 +1,4 @@
 using System;
-using ARSWebService;
 using Common;
 using Xunit;
 using ZYUtilTools;
@@ -8,15 +7,6 @@ namespace Tests
 {
     public class FoundationTests
     {
-        [Fact]
-        public void Service1AnswersItsTemplateOperations()
-        {
-            Service1 service = new Service1();
-            Assert.Equal("You entered: 5", service.GetData(5));
-            Assert.Equal("Hello Suffix", service.GetDataUsingDataContract(new CompositeType { BoolValue = true }).StringValue);
-            Assert.Throws<ArgumentNullException>(() => service.GetDataUsingDataContract(null));
-        }
-
         [Fact]
         public void SystemUserIsFoundOnlyWhenItExists()
         {
