@@ -17,17 +17,6 @@ namespace Tests
             TestData.Exec("INSERT INTO MASSUN.REGISTER_CARD (CARD_ID, OUT_PAT_ID) VALUES (@p0, @p1)", cardId, outPatId);
             return outPatId;
         }
-
-        /// <summary>
-        /// An order of the fixture's i-th time point in the given state; returns its REGISTER_ID.
-        /// </summary>
-        private static string Order(Fixture f, int i, string state)
-        {
-            return TestData.Scalar("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, REGISTER_NAME, REGISTER_MOBILE, ORDER_STATE) "
-                + "SELECT @p0, W.DEPT_ID, W.USER_SYS_ID, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, '李四', '139', @p2 FROM MASSUN.TIME_DIAN T "
-                + "JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID WHERE T.AUTO_ID = @p1 RETURNING REGISTER_ID::TEXT", f.HospitalId, f.TimeDianIds[i], state).ToString();
-        }
-
         private static object Column(string column, string registerId)
         {
             return TestData.Scalar("SELECT " + column + " FROM MASSUN.REGISTER WHERE REGISTER_ID = @p0::INT", registerId);
@@ -97,13 +86,13 @@ namespace Tests
         public void ArsServicesCancelsOnlyBeforeTheVisit()
         {
             Fixture f = TestData.NewFixture();
-            string id = Order(f, 0, "0");
+            string id = TestData.Order(f, 0, "0");
             string xml = new ArsServices().CancelOrder("<data><RegisterId>" + id + "</RegisterId></data>");
             Assert.Equal("1", TestData.Xml(xml, "//FlagSuc"));
             Assert.Equal("2", Column("ORDER_STATE", id));
 
             Fixture past = TestData.NewFixture(-1);
-            id = Order(past, 0, "0");
+            id = TestData.Order(past, 0, "0");
             xml = new ArsServices().CancelOrder("<data><RegisterId>" + id + "</RegisterId></data>");
             Assert.Equal("0", TestData.Xml(xml, "//FlagSuc"));
             Assert.Equal("已过就诊时间，不可取消预约！", TestData.Xml(xml, "//ErrMsg"));
@@ -134,7 +123,7 @@ namespace Tests
         public void ArsServices2CancelsAnOrder()
         {
             Fixture f = TestData.NewFixture();
-            string id = Order(f, 0, "0");
+            string id = TestData.Order(f, 0, "0");
             Assert.Equal("1", TestData.Xml(new ArsServices2().CancelOrder("<root><RegisterId>" + id + "</RegisterId></root>"), "//Success"));
             Assert.Equal("2", Column("ORDER_STATE", id));
             Assert.Equal("0", TestData.Xml(new ArsServices2().CancelOrder("<root><RegisterId>" + id + "</RegisterId></root>"), "//Success"));
@@ -212,10 +201,10 @@ namespace Tests
         {
             Fixture f = TestData.NewFixture();
             TestData.AddSchedule(f, f.WorkDate.AddDays(-2), 2, "14:00");
-            Order(f, 3, "0");
-            Order(f, 0, "0");
-            Order(f, 1, "1");
-            Order(f, 2, "2");
+            TestData.Order(f, 3, "0");
+            TestData.Order(f, 0, "0");
+            TestData.Order(f, 1, "1");
+            TestData.Order(f, 2, "2");
             string xml = Query(f, f.WorkDate.AddDays(-2).ToString("yyyy-MM-dd"), f.WorkDate.ToString("yyyy-MM-dd"));
             Assert.Equal("4", TestData.Xml(xml, "//CycleNum"));
             Assert.Equal("超期预约已就诊作废", string.Concat(Array.ConvertAll(new[] { 1, 2, 3, 4 }, i => TestData.Xml(xml, "//OrderInfo[" + i + "]/AppointStatus"))));
@@ -233,7 +222,7 @@ namespace Tests
         public void ConvenienceCancelClinicPayMarksPaymentAndCancels()
         {
             Fixture f = TestData.NewFixture();
-            string id = Order(f, 0, "0");
+            string id = TestData.Order(f, 0, "0");
             string xml = new convenience().cancelClinicPay("<Request><HisRegisterID>" + id + "</HisRegisterID><PayState>3</PayState></Request>");
             Assert.Equal("0000", TestData.Xml(xml, "//ResultCode"));
             Assert.Equal("3", Column("PAY_STATE", id));
@@ -255,7 +244,7 @@ namespace Tests
         public void InterconnectionCancelsFromJson()
         {
             Fixture f = TestData.NewFixture();
-            string id = Order(f, 0, "0");
+            string id = TestData.Order(f, 0, "0");
             string json = "{\"HospitalMark\":\"" + f.HospitalMark + "\",\"OrderCode\":\"" + id + "\"}";
             Assert.Equal("0000", TestData.Xml(new InterconnectionForArs().cancelOrder("cancelOrder", json), "//ResultCode"));
             Assert.Equal("2", Column("ORDER_STATE", id));
@@ -266,8 +255,8 @@ namespace Tests
         public void InterconnectionQueriesByOrderAndAppointDay()
         {
             Fixture f = TestData.NewFixture();
-            string id = Order(f, 1, "0");
-            Order(f, 2, "0");
+            string id = TestData.Order(f, 1, "0");
+            TestData.Order(f, 2, "0");
             string today = TestData.Now.ToString("yyyy-MM-dd");
             string xml = new InterconnectionForArs().queryOrdersStatus("queryOrdersStatus", "{\"HospitalMark\":\"" + f.HospitalMark + "\",\"StartDate\":\"" + today + "\",\"EndDate\":\"" + today
                 + "\",\"DateFlag\":\"1\",\"OrderCode\":\"" + id + "\",\"PatientName\":\"李四\",\"Phone\":\"139\",\"CardNo\":\"\"}");

@@ -17,13 +17,6 @@ namespace Tests
         {
             return f.WorkDate.ToString("yyyy-MM-dd");
         }
-
-        private static void Book(Fixture f, int timeDianId, string time, string state)
-        {
-            TestData.Exec("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, REGISTER_NAME, REGISTER_CARD_ID, ORDER_STATE) VALUES (@p0, @p1, @p2, @p3, @p4::TIMESTAMP, '李四', 'C001', @p5)",
-                f.HospitalId, f.DeptId, f.DocId, timeDianId, Day(f) + " " + time, state);
-        }
-
         private static int Count(string xml, string xpath)
         {
             XmlDocument doc = new XmlDocument();
@@ -60,8 +53,8 @@ namespace Tests
         {
             Fixture f = TestData.NewFixture();
             int pm = TestData.AddSchedule(f, f.WorkDate, 2, "14:00", "14:30");
-            Book(f, f.TimeDianIds[0], "08:00", "0");
-            Book(f, f.TimeDianIds[1], "08:30", "2");
+            TestData.Order(f, 0, "0");
+            TestData.Order(f, 1, "2");
             string body = "<StartDate>" + Day(f) + "</StartDate><EndDate>" + Day(f) + "</EndDate><DepartmentCode>" + f.DeptCode + "</DepartmentCode><DoctorCode></DoctorCode>";
 
             string am = new convenience().querySchedules(Req(f, body + "<SessionCode>AM</SessionCode>"));
@@ -92,7 +85,7 @@ namespace Tests
         {
             Fixture f = TestData.NewFixture();
             TestData.AddSchedule(f, f.WorkDate, 2, "14:00", "14:30");
-            Book(f, f.TimeDianIds[1], "08:30", "0");
+            TestData.Order(f, 1, "0");
             string body = "<ServiceDate>" + Day(f) + "</ServiceDate><DepartmentCode>" + f.DeptCode + "</DepartmentCode><DoctorCode>" + f.DocCode + "</DoctorCode>";
 
             string am = new convenience().queryAppointTimes(Req(f, body + "<SessionCode>AM</SessionCode>"));
@@ -194,8 +187,8 @@ namespace Tests
         public void QueryDeptAndDoctorCountFreeNumbersPerCycle()
         {
             Fixture f = TestData.NewFixture();
-            Book(f, f.TimeDianIds[0], "08:00", "0");
-            Book(f, f.TimeDianIds[1], "08:30", "2");
+            TestData.Order(f, 0, "0");
+            TestData.Order(f, 1, "2");
 
             string dept = new ArsServices2().QueryDept(As2Req(f.HospitalId, "3", ""));
             Assert.Equal("10000", TestData.Xml(dept, "/Resp/RespCode"));
@@ -238,7 +231,7 @@ namespace Tests
         public void QueryNumbersListsFreePointsOfTheSchedule()
         {
             Fixture f = TestData.NewFixture();
-            Book(f, f.TimeDianIds[1], "08:30", "0");
+            TestData.Order(f, 1, "0");
             string answer = new ArsServices2().QueryNumbers("<root><SID>" + f.ScheduleId + "</SID></root>");
             Assert.Equal("1", TestData.Xml(answer, "/root/Success"));
             Assert.Equal(f.TimeDianIds[0] + "08:00:00" + f.TimeDianIds[2] + "09:00:00", TestData.Xml(answer, "/root/Rows"));
@@ -253,8 +246,8 @@ namespace Tests
         public void QueryAppointmentRecordListsRegistersWithCancelledOnes()
         {
             Fixture f = TestData.NewFixture();
-            Book(f, f.TimeDianIds[0], "08:00", "0");
-            Book(f, f.TimeDianIds[1], "08:30", "2");
+            TestData.Order(f, 0, "0");
+            TestData.Order(f, 1, "2");
             string range = "<DateBegin>" + Day(f) + " 00:00</DateBegin><DateEnd>" + Day(f) + " 23:59</DateEnd></root>";
 
             string answer = new ArsServices2().QueryAppointmentRecord("<root><HospitalId>" + f.HospitalId + "</HospitalId><DeptCode>" + f.DeptId + "</DeptCode><DocCode></DocCode>" + range);

@@ -99,6 +99,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// A register of patient 李四 (mobile 139, card C001, the given id card) on the fixture's i-th time point
+        /// in the given state (0 booked, 1 visited, 2 cancelled); its REGISTER_ID.
+        /// </summary>
+        public static string Order(Fixture f, int i, string state, string idCard = "")
+        {
+            return Scalar("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, REGISTER_NAME, REGISTER_MOBILE, REGISTER_CARD_ID, ID_CARD, ORDER_STATE) "
+                + "SELECT @p0, W.DEPT_ID, W.USER_SYS_ID, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, '李四', '139', 'C001', @p3, @p2 FROM MASSUN.TIME_DIAN T "
+                + "JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID WHERE T.AUTO_ID = @p1 RETURNING REGISTER_ID::TEXT", f.HospitalId, f.TimeDianIds[i], state, idCard).ToString();
+        }
+
+        /// <summary>
         /// Sets one key of a config document, e.g. SetConfig("ARS_CONFIG", "AppointmentConfig", "InterfaceDeptAlias", "1").
         /// </summary>
         public static void SetConfig(string table, string configName, string key, string value)

@@ -81,16 +81,6 @@ namespace Tests
         {
             return Call(Req("100105", "docid", f.DocId, "timedianid", f.TimeDianIds[i], "workdate", f.WorkDate.ToString("yyyy-MM-dd"), "patname", "王五", "idcard", idCard, "phone", "138"));
         }
-
-        /// <summary>
-        /// A register of the fixture's i-th time point in the given state.
-        /// </summary>
-        private static void Order(Fixture f, int i, string idCard, string state)
-        {
-            TestData.Exec("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, ID_CARD, ORDER_STATE) SELECT @p0, W.DEPT_ID, W.USER_SYS_ID, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, @p2, @p3 "
-                + "FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID WHERE T.AUTO_ID = @p1", f.HospitalId, f.TimeDianIds[i], idCard, state);
-        }
-
         private static string[] All(string xml, string xpath)
         {
             XmlDocument doc = new XmlDocument();
@@ -102,8 +92,8 @@ namespace Tests
         public void DepartmentsWithSchedulesCountTheFreeNumbersInHandlerAndPage()
         {
             Fixture f = TestData.NewFixture();
-            Order(f, 0, "X", "0");
-            Order(f, 1, "X", "2");
+            TestData.Order(f, 0, "0", "X");
+            TestData.Order(f, 1, "2", "X");
             string req = Req("100101", "hospitalid", f.HospitalId);
             string xml = Call(req);
             Assert.Equal("0", TestData.Xml(xml, "/interface/code"));
@@ -123,7 +113,7 @@ namespace Tests
             TestData.Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES (@p0, @p1, @p0, '外科')", other.DeptId, f.HospitalId);
             TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME) VALUES (@p0, @p1, @p2, @p0, '李医生')", other.DocId, f.HospitalId, other.DeptId);
             TestData.AddSchedule(other, f.WorkDate, 1, "08:00");
-            Order(f, 2, "X", "0");
+            TestData.Order(f, 2, "0", "X");
             string xml = Call(Req("100102", "hospitalid", f.HospitalId, "deptid", f.DeptId));
             Assert.Equal("0", TestData.Xml(xml, "/interface/code"));
             Assert.Equal(new[] { f.DocId, f.DocId }, All(xml, "//doc/docid"));
@@ -136,8 +126,8 @@ namespace Tests
         public void DoctorTimePointsShowWhichAreTaken()
         {
             Fixture f = TestData.NewFixture();
-            Order(f, 1, "X", "0");
-            Order(f, 2, "X", "2");
+            TestData.Order(f, 1, "0", "X");
+            TestData.Order(f, 2, "2", "X");
             string xml = Call(Req("100103", "hospitalid", f.HospitalId, "deptid", f.DeptId, "docid", f.DocId, "workdate", f.WorkDate.ToString("yyyy-MM-dd")));
             Assert.Equal(new[] { "08:00:00", "08:30:00", "09:00:00" }, All(xml, "//timedian/time"));
             Assert.Equal(new[] { "0", "1", "0" }, All(xml, "//timedian/state"));
@@ -149,7 +139,7 @@ namespace Tests
         public void UsableTimePointsAreTheFreeOnesOfTheSchedule()
         {
             Fixture f = TestData.NewFixture();
-            Order(f, 0, "X", "0");
+            TestData.Order(f, 0, "0", "X");
             string xml = Call(Req("100104", "scheduleid", f.ScheduleId));
             Assert.Equal(new[] { f.TimeDianIds[1].ToString(), f.TimeDianIds[2].ToString() }, All(xml, "//timedian/timedianid"));
             Assert.Equal(new[] { "08:30:00", "09:00:00" }, All(xml, "//timedian/time"));
@@ -190,10 +180,10 @@ namespace Tests
             Fixture f = TestData.NewFixture();
             string idCard = TestData.Unique("ID");
             TestData.AddSchedule(f, f.WorkDate.AddDays(1), 1, "08:00", "08:30");
-            Order(f, 0, "X", "0");
-            Order(f, 1, "X", "1");
-            Order(f, 3, idCard, "2");
-            Order(f, 4, idCard, "0");
+            TestData.Order(f, 0, "0", "X");
+            TestData.Order(f, 1, "1", "X");
+            TestData.Order(f, 3, "2", idCard);
+            TestData.Order(f, 4, "0", idCard);
             string id = TestData.Xml(Book(f, 2, idCard), "//registerid");
             string xml = Call(Req("100109", "hospitalid", f.HospitalId, "idcard", idCard));
             Assert.Equal("0", TestData.Xml(xml, "/interface/code"));
