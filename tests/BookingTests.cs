@@ -72,10 +72,14 @@ namespace Tests
             Assert.Equal(f.WorkDate.AddHours(8), Column("REGISTER_TIME2", id));
             Assert.Equal(f.DocId, Column("CREATE_USER", id));
 
-            xml = new ArsServices().AddAppointmentInfo(AsXml(f, "2", "110101", 1, "08:30:00"));
+            // booked by another staff account: the register's doctor is the time point's
+            Fixture staff = TestData.NewFixture();
+            xml = new ArsServices().AddAppointmentInfo(AsXml(f, "2", "110101", 1, "08:30:00").Replace(f.DocId, staff.DocId));
             id = TestData.Xml(xml, "//ReturnValue");
             Assert.Equal("-1", Column("OUT_PAT_ID", id));
             Assert.Equal("110101", Column("ID_CARD", id));
+            Assert.Equal(f.DocId, Column("DOC_ID", id));
+            Assert.Equal(staff.DocId, Column("CREATE_USER", id));
 
             xml = new ArsServices().AddAppointmentInfo(AsXml(f, "2", "110102", 0, "08:00:00"));
             Assert.Equal("0", TestData.Xml(xml, "//FlagSuc"));

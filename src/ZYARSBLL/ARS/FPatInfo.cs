@@ -46,7 +46,7 @@ namespace ZYARSBLL.ARS
         }
 
         /// <summary>
-        /// 预约时点 info.TimeDianId：写入一条预约挂号记录；姓名为空时取病人档案的姓名
+        /// 预约时点 info.TimeDianId：写入一条预约挂号记录，医生、科室、医院取自时点的排班；姓名为空时取病人档案的姓名
         /// </summary>
         private string Insert(RegisterInfo info, string outPatId)
         {
@@ -55,7 +55,7 @@ namespace ZYARSBLL.ARS
                 return "";
             }
             info.RegisterId = Transfer.Scalar("SELECT NEXTVAL('MASSUN.REGISTER_REGISTER_ID_SEQ')").ToString();
-            object[] args = { info.RegisterId, info.TimeDianId, info.DocId, outPatId, info.RegisterCardId, info.IdCard, info.RegisterName,
+            object[] args = { info.RegisterId, info.TimeDianId, outPatId, info.RegisterCardId, info.IdCard, info.RegisterName,
                 info.RegisterSex, info.RegisterBirth, info.RegisterPro, info.RegisterAddress, info.RegisterUnit, info.RegisterMobile, info.RegisterHomePhone,
                 info.AppointorMobile, info.RelationShip, info.RecordId, info.nCoV2019, info.AppointmentSource, info.AppointTypeId, info.RegisterTime, hisDataObj.UserSysId };
             try
@@ -63,9 +63,9 @@ namespace ZYARSBLL.ARS
                 Write("INSERT INTO MASSUN.REGISTER (REGISTER_ID, HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, OUT_PAT_ID, REGISTER_CARD_ID, ID_CARD, REGISTER_NAME, "
                     + "REGISTER_SEX, REGISTER_BIRTH, REGISTER_PRO, REGISTER_ADDRESS, REGISTER_UNIT, REGISTER_MOBILE, REGISTER_HOME_PHONE, "
                     + "APPOINTOR_MOBILE, RELATION_SHIP, RECORD_ID, NCOV2019, APPOINTMENT_SOURCE, APPOINT_TYPE_ID, REGISTER_TIME, CREATE_USER) "
-                    + "SELECT @p0::INT, D.HOSPITAL_ID, W.DEPT_ID, @p2, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, @p3, @p4, @p5, "
-                    + "COALESCE(NULLIF(@p6, ''), (SELECT P.PAT_NAME FROM MASSUN.OUT_PAT P WHERE P.OUT_PAT_ID = @p3), ''), "
-                    + "@p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19, @p20, @p21 "
+                    + "SELECT @p0::INT, D.HOSPITAL_ID, W.DEPT_ID, W.USER_SYS_ID, T.AUTO_ID, W.WORK_DATE + T.TIME_DIAN, @p2, @p3, @p4, "
+                    + "COALESCE(NULLIF(@p5, ''), (SELECT P.PAT_NAME FROM MASSUN.OUT_PAT P WHERE P.OUT_PAT_ID = @p2), ''), "
+                    + "@p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19, @p20 "
                     + "FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
                     + "JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID WHERE T.AUTO_ID = @p1::INT",
                     Array.ConvertAll(args, a => a ?? ""));
