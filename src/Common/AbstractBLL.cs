@@ -13,6 +13,11 @@ namespace Common
 
         protected Transfer transfer;
 
+        /// <summary>
+        /// SQL条件：时点 T 未被预约（没有未作废的预约挂号记录）
+        /// </summary>
+        protected const string TimeDianFree = "NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2')";
+
         protected AbstractBLL()
         {
         }

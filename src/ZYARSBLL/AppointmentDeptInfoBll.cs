@@ -82,7 +82,7 @@ namespace ZYARSBLL
             }
             return Transfer.Query(@"SELECT T.AUTO_ID, T.TIME_DIAN::TEXT AS TIME_DIAN FROM MASSUN.TIME_DIAN T
                 WHERE T.WATCH_SCHEDULE_ID = @p0 AND NOT T.FLAG_INVALID
-                    AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2')
+                    AND " + TimeDianFree + @"
                 ORDER BY T.TIME_DIAN", scheduleId);
         }
 

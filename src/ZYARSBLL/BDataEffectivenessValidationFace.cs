@@ -23,7 +23,7 @@ namespace ZYARSBLL
         /// </summary>
         public bool checkDataEffectivenessValidation(FPatInfo dal, string type, RegisterInfo info, ref string errMessage)
         {
-            object message = Transfer.Scalar("SELECT CASE WHEN EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') THEN '该时间点已被预约！' "
+            object message = Transfer.Scalar("SELECT CASE WHEN NOT " + TimeDianFree + " THEN '该时间点已被预约！' "
                 + "WHEN W.WORK_DATE + T.TIME_DIAN < LOCALTIMESTAMP THEN '已过预约时间点，不可进行过点预约' ELSE '' END "
                 + "FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID WHERE T.AUTO_ID = @p0::INT AND NOT T.FLAG_INVALID", info.TimeDianId);
             errMessage = message == null ? "预约时间点不存在！" : message.ToString();

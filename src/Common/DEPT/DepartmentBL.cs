@@ -91,7 +91,7 @@ namespace Common.DEPT
                     AND (@p4 = '' OR CASE WHEN C.CYCLE_END <= '12:00' THEN 'AM' ELSE 'PM' END = @p4)
                     AND (@p5 = '' OR W.CYCLE_ID::TEXT = @p5)
                     AND T.AUTO_ID = ANY(@p8)
-                    AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2')
+                    AND " + TimeDianFree + @"
                 ORDER BY T.TIME_DIAN;
                 SELECT COUNT(*) AS MAX_DIAN" + from,
                 hospitalMark, serviceDate, departmentCode, doctorCode, sessionCode, cycleId, hourLimit, source, ids);

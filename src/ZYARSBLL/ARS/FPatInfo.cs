@@ -50,7 +50,7 @@ namespace ZYARSBLL.ARS
         /// </summary>
         private string Insert(RegisterInfo info, string outPatId)
         {
-            if (Transfer.Scalar("SELECT 1 FROM MASSUN.TIME_DIAN T WHERE T.AUTO_ID = @p0::INT AND NOT T.FLAG_INVALID AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2')", info.TimeDianId) == null)
+            if (Transfer.Scalar("SELECT 1 FROM MASSUN.TIME_DIAN T WHERE T.AUTO_ID = @p0::INT AND NOT T.FLAG_INVALID AND " + TimeDianFree, info.TimeDianId) == null)
             {
                 return "";
             }

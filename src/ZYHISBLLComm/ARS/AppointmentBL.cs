@@ -39,7 +39,7 @@ namespace ZYHISBLLComm.ARS
         {
             object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID::TEXT FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
                 + "WHERE W.USER_SYS_ID = @p0 AND W.DEPT_ID = @p1 AND W.WORK_DATE = @p4::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p2::TIME AND @p3::TIME "
-                + "AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
+                + "AND " + TimeDianFree + " ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
                 docSysId, deptId, startTime, endTime == "" ? startTime : endTime, serviceDate);
             return timeDianId == null ? "" : timeDianId.ToString();
         }
@@ -51,7 +51,7 @@ namespace ZYHISBLLComm.ARS
         {
             object timeDianId = Transfer.Scalar("SELECT T.AUTO_ID FROM MASSUN.TIME_DIAN T JOIN MASSUN.WATCH_SCHEDULE W ON W.WATCH_SCHEDULE_ID = T.WATCH_SCHEDULE_ID "
                 + "WHERE W.DEPT_ID = @p0 AND W.WORK_DATE = @p3::DATE AND NOT T.FLAG_INVALID AND T.TIME_DIAN BETWEEN @p1::TIME AND @p2::TIME AND NOT T.AUTO_ID = ANY(@p4) "
-                + "AND NOT EXISTS (SELECT 1 FROM MASSUN.REGISTER R WHERE R.TIME_DIAN_ID = T.AUTO_ID AND R.ORDER_STATE <> '2') ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
+                + "AND " + TimeDianFree + " ORDER BY T.TIME_DIAN, T.AUTO_ID LIMIT 1",
                 deptId, startTime, endTime, appointmentDate, givenTimeDianIds.ToArray());
             if (timeDianId == null)
             {
