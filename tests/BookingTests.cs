@@ -108,11 +108,13 @@ namespace Tests
         {
             Fixture f = TestData.NewFixture();
             string card = TestData.Unique("C");
-            Card(card);
+            string outPatId = Card(card);
             string xml = new ArsServices2().AddAppointmentInfo(As2Xml(f, "1", card, 0));
             Assert.Equal("1", TestData.Xml(xml, "//Success"));
             string id = TestData.Xml(xml, "//RegisterId");
             Assert.Equal(card, Column("REGISTER_CARD_ID", id));
+            Assert.Equal(outPatId, Column("OUT_PAT_ID", id));
+            Assert.Equal("持卡人", Column("REGISTER_NAME", id));
             Assert.Equal("137", Column("APPOINTOR_MOBILE", id));
 
             xml = new ArsServices2().AddAppointmentInfo(As2Xml(f, "2", "", 1));
@@ -157,6 +159,20 @@ namespace Tests
             Assert.Equal("08:30:00", TestData.Xml(xml, "//RangeTime2"));
             Assert.Equal(outPatId, Column("OUT_PAT_ID", id));
             Assert.Equal("王五", Column("REGISTER_NAME", id));
+        }
+
+        [Fact]
+        public void ConvenienceBooksInItsOwnHospitalWhenAnotherSharesTheDepartmentCode()
+        {
+            Fixture f = TestData.NewFixture(), g = TestData.NewFixture();
+            TestData.Exec("UPDATE MASSUN.DEPARTMENT SET DEPT_CODE = @p0 WHERE DEPT_ID = @p1", f.DeptCode, g.DeptId);
+            g.DeptCode = f.DeptCode;
+            foreach (Fixture h in new[] { f, g })
+            {
+                string xml = new convenience().bookOrder(BookXml(h, "08:00"));
+                Assert.Equal("0000", TestData.Xml(xml, "//ResultCode"));
+                Assert.Equal(h.DeptId, Column("DEPT_ID", TestData.Xml(xml, "//OrderCode")));
+            }
         }
 
         [Fact]

@@ -145,11 +145,13 @@ namespace Tests
         }
 
         [Fact]
-        public void DoctorsListValidDoctorsByDepartmentAndCode()
+        public void DoctorsListValidDoctorsOfValidDepartmentsByDepartmentAndCode()
         {
             Fixture f = TestData.NewFixture();
-            string dept2 = TestData.Unique("D");
+            string dept2 = TestData.Unique("D"), invalidDept = TestData.Unique("D");
             TestData.Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES (@p0, @p1, @p2, '外科')", dept2, f.HospitalId, f.DeptCode + "A");
+            TestData.Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME, FLAG_INVALID) VALUES (@p0, @p1, @p2, '心外科', TRUE)", invalidDept, f.HospitalId, f.DeptCode + "B");
+            TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME) VALUES (@p0, @p1, @p2, @p3, '钱医生')", TestData.Unique("U"), f.HospitalId, invalidDept, TestData.Unique("UC"));
             TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME, SEX_ID) VALUES (@p0, @p1, @p2, @p3, '王医生', '1')", TestData.Unique("U"), f.HospitalId, dept2, TestData.Unique("UC"));
             TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME, FLAG_INVALID) VALUES (@p0, @p1, @p2, @p3, '赵医生', TRUE)", TestData.Unique("U"), f.HospitalId, f.DeptId, TestData.Unique("UC"));
 
@@ -205,6 +207,46 @@ namespace Tests
             Assert.Equal("主任医师", TestData.Xml(doc, "/Resp/Doctor/Title"));
             Assert.Equal("2", TestData.Xml(doc, "/Resp/Doctor/Count"));
             Assert.Equal(f.ScheduleId.ToString(), TestData.Xml(doc, "/Resp/Doctor/SID"));
+        }
+
+        [Fact]
+        public void QueryDeptCountsAndListsOnlyTheSchedulesOfValidDoctors()
+        {
+            Fixture f = TestData.NewFixture();
+            TestData.Order(f, 0, "0");
+            // an invalidated doctor: a booked schedule in f's department and the only schedule of another department
+            Fixture invalid = new Fixture { HospitalId = f.HospitalId, DeptId = f.DeptId, DocId = TestData.Unique("U") };
+            TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME, FLAG_INVALID) VALUES (@p0, @p1, @p2, @p3, '赵医生', TRUE)", invalid.DocId, f.HospitalId, f.DeptId, TestData.Unique("UC"));
+            TestData.AddSchedule(invalid, f.WorkDate, 1, "10:00", "10:30");
+            TestData.Order(invalid, 0, "0");
+            invalid.DeptId = TestData.Unique("D");
+            TestData.Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES (@p0, @p1, @p2, '外科')", invalid.DeptId, f.HospitalId, TestData.Unique("DC"));
+            TestData.AddSchedule(invalid, f.WorkDate, 1, "09:00");
+
+            string dept = new ArsServices2().QueryDept(As2Req(f.HospitalId, "3", ""));
+            Assert.Equal(1, Count(dept, "/Resp/Dept"));
+            Assert.Equal("2", TestData.Xml(dept, "/Resp/Dept/Count"));
+            Assert.Equal("2", TestData.Xml(new ArsServices2().QueryDoctor(As2Req(f.HospitalId, "3", "")), "/Resp/Doctor/Count"));
+        }
+
+        [Fact]
+        public void QueryDoctorKeepsTheDoctorsOfTheGivenDeptDoctorCodeAndName()
+        {
+            Fixture f = TestData.NewFixture();
+            Fixture other = new Fixture { DeptId = TestData.Unique("D"), DocId = TestData.Unique("U") };
+            TestData.Exec("INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES (@p0, @p1, @p2, '外科')", other.DeptId, f.HospitalId, TestData.Unique("DC"));
+            TestData.Exec("INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME) VALUES (@p0, @p1, @p2, @p3, '王医生')", other.DocId, f.HospitalId, other.DeptId, TestData.Unique("UC"));
+            TestData.AddSchedule(other, f.WorkDate, 1, "09:00");
+
+            string byDept = new ArsServices2().QueryDoctor(As2Req(f.HospitalId, "3", other.DeptId));
+            Assert.Equal(1, Count(byDept, "/Resp/Doctor"));
+            Assert.Equal(other.DocId, TestData.Xml(byDept, "/Resp/Doctor/DocCode"));
+            string byCode = new ArsServices2().QueryDoctor(As2Req(f.HospitalId, "3", "").Replace("<DoctorCode></DoctorCode>", "<DoctorCode>" + f.DocId + "</DoctorCode>"));
+            Assert.Equal(1, Count(byCode, "/Resp/Doctor"));
+            Assert.Equal(f.DocId, TestData.Xml(byCode, "/Resp/Doctor/DocCode"));
+            string byName = new ArsServices2().QueryDoctor(As2Req(f.HospitalId, "3", "").Replace("<DoctorName></DoctorName>", "<DoctorName>王</DoctorName>"));
+            Assert.Equal(1, Count(byName, "/Resp/Doctor"));
+            Assert.Equal(other.DocId, TestData.Xml(byName, "/Resp/Doctor/DocCode"));
         }
 
         [Fact]

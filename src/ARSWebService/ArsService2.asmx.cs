@@ -209,9 +209,19 @@ namespace ARSWebService
 
                 if (deptResult != null)
                 {
+                    string strFilter = "DOC_NAME LIKE '%" + strDocName.Replace("'", "''") + "%'";
+                    if (strDeptCode != "")
+                    {
+                        strFilter += " AND DEPT_ID = '" + strDeptCode.Replace("'", "''") + "'";
+                    }
+                    if (strDocCode != "")
+                    {
+                        strFilter += " AND DOC_ID = '" + strDocCode.Replace("'", "''") + "'";
+                    }
+                    dr = deptResult.Tables[0].Select(strFilter);
                     strServece.Append("<RespCode>10000</RespCode>");
                     strServece.Append("<RespMessage>成功</RespMessage>");
-                    foreach (DataRow item in deptResult.Tables[0].Rows)
+                    foreach (DataRow item in dr)
                     {
                         //统计已挂号号源数
                         DataSet patRecord = apptBll.GetAppRecord(strHosId, "", item["DOC_ID"].ToString(), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_START"].ToString()), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_END"].ToString()), false);

@@ -25,7 +25,7 @@ namespace ZYARSBLL
         }
 
         /// <summary>
-        /// 日期范围内有排班的未作废科室，每个科室、日期、诊次一行，COUNTS 为限号数之和
+        /// 日期范围内未作废医生与科室的排班，每个科室、日期、诊次一行，COUNTS 为限号数之和
         /// </summary>
         public DataSet GetCanAppointmentDepts(string hosId, DateTime dateFrom, DateTime dateTo)
         {
@@ -33,8 +33,9 @@ namespace ZYARSBLL
                     C.CYCLE_START::TEXT AS CYCLE_START, C.CYCLE_END::TEXT AS CYCLE_END, SUM(W.APPOINTMENT_LIMITS) AS COUNTS
                 FROM MASSUN.WATCH_SCHEDULE W
                 JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = W.DEPT_ID
+                JOIN MASSUN.SYS_USER U ON U.USER_SYS_ID = W.USER_SYS_ID
                 JOIN MASSUN.REGISTER_CYCLE C ON C.CYCLE_ID = W.CYCLE_ID
-                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND NOT D.FLAG_INVALID AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
+                WHERE (@p0 = '' OR D.HOSPITAL_ID = @p0) AND NOT D.FLAG_INVALID AND NOT U.FLAG_INVALID AND W.WORK_DATE BETWEEN @p1::DATE AND @p2::DATE
                 GROUP BY D.DEPT_ID, W.WORK_DATE, C.CYCLE_ID
                 ORDER BY D.DEPT_CODE, W.WORK_DATE, C.CYCLE_START", hosId, dateFrom, dateTo);
         }
@@ -56,7 +57,7 @@ namespace ZYARSBLL
         }
 
         /// <summary>
-        /// 医院在时间范围内的预约记录，可按科室ID、医生ID过滤；withInvalid 为 false 时不含作废的
+        /// 医院在时间范围内的预约记录，可按科室ID、医生ID过滤；withInvalid 为 false 时只含未作废医生与科室的未作废预约（与可预约排班同口径）
         /// </summary>
         public DataSet GetAppRecord(string hosId, string deptId, string docId, DateTime dateBegin, DateTime dateEnd, bool withInvalid)
         {
@@ -66,7 +67,7 @@ namespace ZYARSBLL
                 JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = R.DEPT_ID
                 JOIN MASSUN.SYS_USER U ON U.USER_SYS_ID = R.DOC_ID
                 WHERE (@p0 = '' OR R.HOSPITAL_ID = @p0) AND (@p1 = '' OR R.DEPT_ID = @p1) AND (@p2 = '' OR R.DOC_ID = @p2)
-                    AND R.REGISTER_TIME2 BETWEEN @p3 AND @p4 AND (@p5 OR R.ORDER_STATE <> '2')
+                    AND R.REGISTER_TIME2 BETWEEN @p3 AND @p4 AND (@p5 OR R.ORDER_STATE <> '2' AND NOT U.FLAG_INVALID AND NOT D.FLAG_INVALID)
                 ORDER BY R.REGISTER_TIME2, R.REGISTER_ID", hosId, deptId, docId, dateBegin, dateEnd, withInvalid);
         }
 

@@ -106,11 +106,11 @@ namespace Common.DEPT
         }
 
         /// <summary>
-        /// 按科室编码取 "科室ID,科室名称"，没有返回 ","
+        /// 按科室编码取 "科室ID,科室名称"（hisDataObj 有医院时只在该医院中取），没有返回 ","
         /// </summary>
         public string GetDeptNameByCode(string departmentCode)
         {
-            object dept = Transfer.Scalar("SELECT DEPT_ID || ',' || DEPT_NAME FROM MASSUN.DEPARTMENT WHERE DEPT_CODE = @p0 LIMIT 1", departmentCode);
+            object dept = Transfer.Scalar("SELECT DEPT_ID || ',' || DEPT_NAME FROM MASSUN.DEPARTMENT WHERE DEPT_CODE = @p0 AND (@p1 = '' OR HOSPITAL_ID = @p1) LIMIT 1", departmentCode, hisDataObj.HospitalId ?? "");
             return dept == null ? "," : dept.ToString();
         }
 
@@ -145,7 +145,7 @@ namespace Common.DEPT
         }
 
         /// <summary>
-        /// 医院未作废的医生，可按科室编码、医生编码过滤
+        /// 医院未作废科室中未作废的医生，可按科室编码、医生编码过滤
         /// </summary>
         public DataSet GetDoctors(string hospitalMark, string departmentCode, string doctorCode)
         {
@@ -153,7 +153,7 @@ namespace Common.DEPT
                 FROM MASSUN.SYS_USER U
                 JOIN MASSUN.DEPARTMENT D ON D.DEPT_ID = U.DEPT_ID
                 JOIN MASSUN.HOSPITAL H ON H.HOSPITAL_ID = U.HOSPITAL_ID
-                WHERE (@p0 = '' OR H.HOSPITAL_MARK = @p0) AND NOT U.FLAG_INVALID
+                WHERE (@p0 = '' OR H.HOSPITAL_MARK = @p0) AND NOT U.FLAG_INVALID AND NOT D.FLAG_INVALID
                     AND (@p1 = '' OR D.DEPT_CODE = @p1) AND (@p2 = '' OR U.USER_CODE = @p2)
                 ORDER BY D.DEPT_CODE, U.USER_CODE", hospitalMark, departmentCode, doctorCode);
         }

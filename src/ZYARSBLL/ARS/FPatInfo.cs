@@ -20,11 +20,13 @@ namespace ZYARSBLL.ARS
         }
 
         /// <summary>
-        /// 有卡预约，成功返回 "1|预约ID"，时点不可用返回 ""
+        /// 有卡预约（未给病人ID时取有效就诊卡的病人ID），成功返回 "1|预约ID"，时点不可用返回 ""
         /// </summary>
         public string InsertPatInfoForHasCard(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            return Insert(info, info.OutPatId);
+            return Insert(info, string.IsNullOrEmpty(info.OutPatId)
+                ? Convert.ToString(Transfer.Scalar("SELECT OUT_PAT_ID FROM MASSUN.REGISTER_CARD WHERE CARD_ID = @p0 AND NOT FLAG_INVALID LIMIT 1", info.RegisterCardId ?? ""))
+                : info.OutPatId);
         }
 
         /// <summary>
