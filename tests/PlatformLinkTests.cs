@@ -123,6 +123,12 @@ namespace Tests
             Assert.Equal("", service.getBespOrderHis(date, date, "0", ""));
             Assert.Equal(idCard, TestData.Scalar("SELECT ID_CARD FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point));
             Assert.Equal(idCard2, TestData.Scalar("SELECT ID_CARD FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point2));
+            // the period pulled again after one more booking: the new one gets the new time point
+            int point3 = Platform.TimePoint("SNU01", "SND01", day, "08:55");
+            string idCard3 = TestData.Unique("ID");
+            Assert.True(service.AppointmentNotOwer(Jgdm, "2", Pat, PatPw, "", "PB006", "周九", "1", "", "", "", "1", idCard3, "", "135", ""));
+            Assert.Equal("", service.getBespOrderHis(date, date, "0", ""));
+            Assert.Equal(idCard3, TestData.Scalar("SELECT ID_CARD FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", point3));
         }
 
         [Fact]

@@ -98,6 +98,23 @@ namespace HISWebService.SelriNexService
 
 
         /// <summary>
+        /// 本人预约
+        /// </summary>
+        /// <param name="zhlx"></param>
+        /// <param name="zhm"></param>
+        /// <param name="mm"></param>
+        /// <param name="param"></param>
+        /// <param name="yydm"></param>
+        /// <param name="xm"></param>
+        /// <param name="sfz"></param>
+        /// <param name="klx"></param>
+        /// <param name="kh"></param>
+        /// <param name="sbbh"></param>
+        [OperationContract]
+        bool GetAppointmentOwer(string jgdm, string zhlx, string zhm, string mm, string param, string yydm, string xm, string sfz, string klx, string kh, string sbbh, string paramSched);
+
+
+        /// <summary>
         /// 非本人预约退款
         /// </summary>
         /// <param name="zhlx"></param>

@@ -72,10 +72,15 @@ namespace ZYHISBLLComm.ARS
         }
 
         /// <summary>
-        /// 把平台预约写成该时点的预约挂号记录；医生、科室、医院取自时点的排班，同一平台预约只写一次
+        /// 把平台预约写成该时点的预约挂号记录；医生、科室、医院取自时点的排班，同一平台预约只写一次（已写过的交还分给它的时点）
         /// </summary>
         public bool InsertRealCountForDoc(string appointmentId, string certificateNo, string docId, string appointmentDate, string startTime, string deptId, string appointmentSource, string timeDianId)
         {
+            if (Transfer.Scalar("SELECT 1 FROM MASSUN.REGISTER WHERE PLATFORM_APPOINTMENT_ID = @p0", appointmentId) != null)
+            {
+                givenTimeDianIds.Remove(int.Parse(timeDianId));
+                return true;
+            }
             int source;
             Write("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2, REGISTER_TIME, ID_CARD, REGISTER_NAME, REGISTER_SEX, "
                 + "REGISTER_MOBILE, REGISTER_HOME_PHONE, APPOINTMENT_SOURCE, PLATFORM_APPOINTMENT_ID) "
