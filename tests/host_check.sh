@@ -48,6 +48,25 @@ for svc in $ars/Service1.svc $ars/ArsServices.svc $ars/ArsService2.svc $ars/ArsS
     http://127.0.0.1:8081/SelriNexService/SelriNexService.svc; do
     check "${svc#http://}?wsdl" 200 "<wsdl:definitions" "$svc?wsdl"
 done
+# every call gets its own service instance: a cancel names no operator of an earlier, unrelated booking request
+sql() { PGPASSWORD=massun psql -h 127.0.0.1 -U massun -d massun -qAt -v ON_ERROR_STOP=1 -c "$1"; }
+reg=$(sql "INSERT INTO MASSUN.HOSPITAL VALUES ('HCHK', 'HCHK', '') ON CONFLICT DO NOTHING;
+    INSERT INTO MASSUN.DEPARTMENT (DEPT_ID, HOSPITAL_ID, DEPT_CODE, DEPT_NAME) VALUES ('DCHK', 'HCHK', 'DCHK', '内科') ON CONFLICT DO NOTHING;
+    INSERT INTO MASSUN.SYS_USER (USER_SYS_ID, HOSPITAL_ID, DEPT_ID, USER_CODE, USER_NAME) VALUES ('UCHK', 'HCHK', 'DCHK', 'UCHK', '张医生') ON CONFLICT DO NOTHING;
+    INSERT INTO MASSUN.REGISTER_CYCLE VALUES (1, '上午', '08:00', '12:00') ON CONFLICT DO NOTHING;
+    WITH W AS (INSERT INTO MASSUN.WATCH_SCHEDULE (DEPT_ID, USER_SYS_ID, WORK_DATE, CYCLE_ID, APPOINTMENT_LIMITS) VALUES ('DCHK', 'UCHK', CURRENT_DATE + 1, 1, 1) RETURNING WATCH_SCHEDULE_ID),
+    T AS (INSERT INTO MASSUN.TIME_DIAN (WATCH_SCHEDULE_ID, TIME_DIAN) SELECT WATCH_SCHEDULE_ID, '08:00' FROM W RETURNING AUTO_ID)
+    INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2) SELECT 'HCHK', 'DCHK', 'UCHK', AUTO_ID, CURRENT_DATE + 1 + TIME '08:00' FROM T RETURNING REGISTER_ID")
+soap "ArsServices AddAppointmentInfo by an unknown operator" 200 "获取工作人员系统账号信息模型失败" $ars/ArsServices.svc ${t}IArsServices/AddAppointmentInfo \
+    "<AddAppointmentInfo xmlns=\"$t\"><InValue>&lt;data&gt;&lt;Type&gt;2&lt;/Type&gt;&lt;OutPatCode&gt;1&lt;/OutPatCode&gt;&lt;DocId&gt;OPCHK&lt;/DocId&gt;&lt;/data&gt;</InValue></AddAppointmentInfo>"
+soap "ArsServices CancelOrder" 200 "&lt;FlagSuc&gt;1&lt;" $ars/ArsServices.svc ${t}IArsServices/CancelOrder \
+    "<CancelOrder xmlns=\"$t\"><InValue>&lt;data&gt;&lt;RegisterId&gt;$reg&lt;/RegisterId&gt;&lt;/data&gt;</InValue></CancelOrder>"
+if [ "$(sql "SELECT ORDER_STATE || '|' || CANCEL_OPERATOR FROM MASSUN.REGISTER WHERE REGISTER_ID = $reg")" = "2|" ]; then
+    pass=$((pass + 1)); echo "ok    the cancel names no earlier operator"
+else
+    fail=$((fail + 1)); echo "FAIL  the cancel names an earlier operator: $(sql "SELECT CANCEL_OPERATOR FROM MASSUN.REGISTER WHERE REGISTER_ID = $reg")"
+fi
+check "SelriNexService WSDL declares GetAppointmentOwer" 200 'GetAppointmentOwer' "http://127.0.0.1:8081/SelriNexService/SelriNexService.svc?wsdl"
 check "Handler1.ashx empty POST" 200 "无传入参数" -X POST -d '' $ars/ServiceForWisdomHealth/Handler1.ashx
 check "ServiceForWisdomHealth.aspx" 200 'id="form1"' $ars/ServiceForWisdomHealth/ServiceForWisdomHealth.aspx
 check "ServiceForWisdomHealth.aspx/getInfo" 200 '{"d":' -H 'Content-Type: application/json; charset=utf-8' \

@@ -10,6 +10,7 @@ namespace ARSWebService
     /// <summary>
     /// 门诊预约服务提供类
     /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class ArsServices : Common.AbstractBLL, IArsServices
     {
         #region IArsServices 成员

@@ -32,6 +32,7 @@ namespace ARSWebService.ArsService_dortavik
     }
 
 
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class ARSforHuLianHuTong : AbstractBLL, IARSforHuLianHuTong
     {
         public void DoWork()

@@ -12,6 +12,7 @@ using Model.AppointmentRegister;
 
 namespace ARSWebService.ArsService_dortavik
 {
+   [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.PerCall)]
    public class InterconnectionForArs : Common.AbstractBLL, IInterconnectionForArs
    {
        #region Interconnection For Ars

@@ -5,6 +5,7 @@ using ZYUtilTools;
 
 namespace HISWebService.SelriNexService
 {
+    [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.PerCall)]
     public class SelriNexService : Common.AbstractBLL, ISelriNexService
     {
         public SelriNexService()
