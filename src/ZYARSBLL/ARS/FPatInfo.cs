@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using Common;
 using Model.AppointmentRegister;
 using Npgsql;
@@ -24,9 +25,13 @@ namespace ZYARSBLL.ARS
         /// </summary>
         public string InsertPatInfoForHasCard(RegisterInfo info, string isSendMobileMsg, string deptId)
         {
-            return Insert(info, string.IsNullOrEmpty(info.OutPatId)
-                ? Convert.ToString(Transfer.Scalar("SELECT OUT_PAT_ID FROM MASSUN.REGISTER_CARD WHERE CARD_ID = @p0 AND NOT FLAG_INVALID LIMIT 1", info.RegisterCardId ?? ""))
-                : info.OutPatId);
+            string outPatId = info.OutPatId;
+            if (string.IsNullOrEmpty(outPatId))
+            {
+                DataTable cards = new PatAppointmentInfoBll(hisDataObj).getInfoByCardId(info.RegisterCardId ?? "").Tables[0];
+                outPatId = cards.Rows.Count > 0 ? cards.Rows[0]["OUT_PAT_ID"].ToString() : "";
+            }
+            return Insert(info, outPatId);
         }
 
         /// <summary>
