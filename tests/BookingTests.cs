@@ -1,6 +1,10 @@
 using System;
+using System.Configuration;
+using System.Threading;
+using System.Threading.Tasks;
 using ARSWebService;
 using ARSWebService.ArsService_dortavik;
+using Npgsql;
 using Xunit;
 
 namespace Tests
@@ -84,6 +88,33 @@ namespace Tests
             xml = new ArsServices().AddAppointmentInfo(AsXml(f, "2", "110102", 0, "08:00:00"));
             Assert.Equal("0", TestData.Xml(xml, "//FlagSuc"));
             Assert.Equal("该时间点已被预约！", TestData.Xml(xml, "//ErrMsg"));
+        }
+
+        [Fact]
+        public void ArsServicesReportsABookingWhoseCommitFails()
+        {
+            Fixture f = TestData.NewFixture();
+            using (NpgsqlConnection other = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["massun"].ConnectionString))
+            {
+                other.Open();
+                NpgsqlTransaction tran = other.BeginTransaction();
+                // a racing booking of the same time point, not yet committed: the check finds the point free, the commit waits for it
+                NpgsqlCommand racer = new NpgsqlCommand("INSERT INTO MASSUN.REGISTER (HOSPITAL_ID, DEPT_ID, DOC_ID, TIME_DIAN_ID, REGISTER_TIME2) VALUES (@h, @d, @u, @t, LOCALTIMESTAMP)", other);
+                racer.Parameters.AddWithValue("h", f.HospitalId);
+                racer.Parameters.AddWithValue("d", f.DeptId);
+                racer.Parameters.AddWithValue("u", f.DocId);
+                racer.Parameters.AddWithValue("t", f.TimeDianIds[0]);
+                racer.ExecuteNonQuery();
+                Task<string> booking = Task.Run(() => new ArsServices().AddAppointmentInfo(AsXml(f, "2", "110103", 0, "08:00:00")));
+                for (int i = 0; i < 200 && !booking.IsCompleted && Equals(TestData.Scalar("SELECT COUNT(*) FROM pg_stat_activity WHERE wait_event_type = 'Lock'"), 0L); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                tran.Commit();
+                Assert.Equal("0", TestData.Xml(booking.Result, "//FlagSuc"));
+                Assert.Equal("", TestData.Xml(booking.Result, "//ReturnValue"));
+            }
+            Assert.Equal(1L, TestData.Scalar("SELECT COUNT(*) FROM MASSUN.REGISTER WHERE TIME_DIAN_ID = @p0", f.TimeDianIds[0]));
         }
 
         [Fact]
@@ -265,7 +296,7 @@ namespace Tests
         {
             Fixture f = TestData.NewFixture();
             string id = TestData.Order(f, 0, "0");
-            string json = "{\"HospitalMark\":\"" + f.HospitalMark + "\",\"OrderCode\":\"" + id + "\"}";
+            string json = "{\"HospitalMark\":\"" + f.HospitalMark + "\",\"OrderCode\":\"" + id + "\",\"Remark\":null}";
             Assert.Equal("0000", TestData.Xml(new InterconnectionForArs().cancelOrder("cancelOrder", json), "//ResultCode"));
             Assert.Equal("2", Column("ORDER_STATE", id));
             Assert.Equal("失败未找到该预约记录！", TestData.Xml(new InterconnectionForArs().cancelOrder("cancelOrder", json.Replace(id, "-1")), "//ResultMsg"));

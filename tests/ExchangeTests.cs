@@ -123,7 +123,7 @@ namespace Tests
             try
             {
                 string result = Call("PatientRegistryFindCandidatesQuery", f.DocId, uId, "<TypeValue></TypeValue><outPatId>P1001</outPatId>");
-                Assert.Contains("<IsFlag>0</IsFlag>", result);
+                Assert.Equal("0", TestData.Xml(result, "/data/IsFlag"));
                 Assert.Equal(1L, TestData.Scalar("SELECT COUNT(*) FROM MASSUN.ERROR_LOG WHERE FUN_NAME = 'ExecHIPMessageServer' AND CLASS_NAME = 'WebServiceIntercommection' AND MESSAGE LIKE @p0", "%" + uId + "%"));
             }
             finally

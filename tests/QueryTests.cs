@@ -111,8 +111,12 @@ namespace Tests
             Assert.Equal("09:00:00", TestData.Xml(web, "//TimeInfo/StartTime"));
             Assert.Equal("2", TestData.Xml(new convenience().queryAppointTimes(Req(f, body + "<SessionCode>AM</SessionCode><Source>3</Source>")), "/Response/CycleNum"));
 
-            string none = new convenience().queryAppointTimes(Req(f, body.Replace(Day(f), f.WorkDate.AddDays(1).ToString("yyyy-MM-dd")) + "<SessionCode>AM</SessionCode>"));
-            Assert.Equal("0", TestData.Xml(none, "/Response/CycleNum"));
+            string nextDay = Req(f, body.Replace(Day(f), f.WorkDate.AddDays(1).ToString("yyyy-MM-dd")) + "<SessionCode>AM</SessionCode>");
+            foreach (string none in new[] { new convenience().queryAppointTimes(nextDay), new InterconnectionForArs().queryAppointTimes(nextDay) })
+            {
+                Assert.Equal("0000", TestData.Xml(none, "/Response/ResultCode"));
+                Assert.Equal("0", TestData.Xml(none, "/Response/CycleNum"));
+            }
         }
 
         [Fact]

@@ -100,7 +100,7 @@ namespace ARSWebService
                 {
                     DataSet clinicDeptRegCostInfoResult = apptBll.GetAppRecord(strHosId, item["DEPT_ID"].ToString(), "", Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_START"].ToString()), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_END"].ToString()), false);
                     strServece.Append("<Dept><Code>" + item["DEPT_ID"].ToString());
-                    strServece.Append("</Code><Name>" + item["DEPT_NAME"].ToString());
+                    strServece.Append("</Code><Name>" + System.Security.SecurityElement.Escape(item["DEPT_NAME"].ToString()));
                     strServece.Append("</Name><ParientID>" + item["PARENT_DEPT_ID"].ToString());
                     strServece.Append("</ParientID>");
                     strServece.Append("<WorkDate>" + item["WORK_DATE"].ToString() + "</WorkDate>");
@@ -226,7 +226,7 @@ namespace ARSWebService
                         //统计已挂号号源数
                         DataSet patRecord = apptBll.GetAppRecord(strHosId, "", item["DOC_ID"].ToString(), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_START"].ToString()), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_END"].ToString()), false);
                         strServece.Append("<Doctor><DocCode>" + item["DOC_ID"].ToString());
-                        strServece.Append("</DocCode><DocName>" + item["DOC_NAME"].ToString());
+                        strServece.Append("</DocCode><DocName>" + System.Security.SecurityElement.Escape(item["DOC_NAME"].ToString()));
                         strServece.Append("</DocName><Url>");
                         strServece.Append("</Url><Intro>");
                         strServece.Append("</Intro><Spec>");
@@ -351,9 +351,9 @@ namespace ARSWebService
                     strServece.Append("</CardNo><PatName>" + dr["REGISTER_NAME"].ToString());
                     strServece.Append("</PatName><AppointmentTime>" + dr["REGISTER_TIME"].ToString());
                     strServece.Append("</AppointmentTime><DocCode>" + dr["DOC_ID"].ToString());
-                    strServece.Append("</DocCode><DocName>" + dr["DOC_NAME"].ToString());
+                    strServece.Append("</DocCode><DocName>" + System.Security.SecurityElement.Escape(dr["DOC_NAME"].ToString()));
                     strServece.Append("</DocName><DeptCode>" + dr["DEPT_ID"].ToString());
-                    strServece.Append("</DeptCode><DeptName>" + dr["DEPT_NAME"].ToString());
+                    strServece.Append("</DeptCode><DeptName>" + System.Security.SecurityElement.Escape(dr["DEPT_NAME"].ToString()));
                     strServece.Append("</DeptName><AppointmentStatus>" + dr["INVALID_STATUS"].ToString());
                     strServece.Append("</AppointmentStatus>");
                     strServece.Append("</Record>");
@@ -532,7 +532,7 @@ namespace ARSWebService
                 else
                 {
                     strServece.Append("<Success>0</Success>");
-                    strServece.Append("<ErrMsg></ErrMsg>");
+                    strServece.Append("<ErrMsg>" + strMsg + "</ErrMsg>");
                 }
                 strServece.Append("</root>");
             }

@@ -138,7 +138,8 @@ namespace ARSWebService
                 }
                 catch(Exception ex)
                 {
-                   
+                    resultValue = "";
+                    throw;
                 }
             }
             catch (Exception ex)

@@ -98,7 +98,7 @@ namespace ARSWebService.ArsService_dortavik
             }
             catch (Exception ex)
             {
-                return "<data><error>" + ex.Message + ex.ToString() + "</error><IsFlag>0</IsFlag><source></source></data>";
+                return "<data><error>" + System.Security.SecurityElement.Escape(ex.Message + ex.ToString()) + "</error><IsFlag>0</IsFlag><source></source></data>";
             }
             return clsServiceforHuLianHuTongBLARS.GetSuccessOrFailure();
         }

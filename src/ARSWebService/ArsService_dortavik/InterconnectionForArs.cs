@@ -435,6 +435,8 @@ namespace ARSWebService.ArsService_dortavik
                     }
                     else
                     {
+                        Result.Append("<ResultCode>0000</ResultCode>");
+                        Result.Append("<ResultMsg>成功</ResultMsg>");
                         Result.Append(@"<CycleNum>0</CycleNum>");
                         Result.Append("<TimeInfos>");
 
@@ -474,7 +476,6 @@ namespace ARSWebService.ArsService_dortavik
        /// <returns></returns>
         public string bookOrder(string action, string message)
         {
-            message=Json2Xml(message).InnerXml;
             string result = "";
             string IsSendMobileSMS = "0";
             StringBuilder Result = new StringBuilder();
@@ -484,6 +485,7 @@ namespace ARSWebService.ArsService_dortavik
             XmlDocument xmlDoc = new XmlDocument();
             try
             {
+                message=Json2Xml(message).InnerXml;
                 xmlDoc.LoadXml(message);
                 string hospitalMark = xmlDoc.SelectSingleNode("//Request//HospitalMark").InnerText;
                 string sourceID = xmlDoc.SelectSingleNode("//Request//SourceID").InnerText;
@@ -715,8 +717,8 @@ namespace ARSWebService.ArsService_dortavik
                             Result.Append("<RangeTime>" + startTime + "-" + endTime + "</RangeTime>");
                             Result.Append("<Fee>0</Fee>");
                             Result.Append("<Num>诊号</Num>");
-                            Result.Append("<PatientName>" + patientName + "</PatientName>");
-                            Result.Append("<CardNo>" + cardNo + "</CardNo>");
+                            Result.Append("<PatientName>" + System.Security.SecurityElement.Escape(patientName) + "</PatientName>");
+                            Result.Append("<CardNo>" + System.Security.SecurityElement.Escape(cardNo) + "</CardNo>");
                             Result.Append("<DepartmentName>" + deptName + "</DepartmentName>");
                             Result.Append("<DoctorName>" + docDeptId + "</DoctorName>");
                             Result.Append("<ShowNo>" + showNo + "</ShowNo>");
@@ -728,7 +730,11 @@ namespace ARSWebService.ArsService_dortavik
 
 
                     
-                    if (cardCode == "")
+                    if (!checkIsTrue)//时段不真实则不预约
+                    {
+                        result = "";
+                    }
+                    else if (cardCode == "")
                     {
                         result = pat.InsertPatInfoForUnHasCardForHLHT(info, IsSendMobileSMS, currentSysUser.DeptId);
                     }
@@ -768,8 +774,8 @@ namespace ARSWebService.ArsService_dortavik
                         Result.Append("<RangeTime2>"+timeDian+"</RangeTime2>");
                         Result.Append("<Fee>0</Fee>");
                         Result.Append("<Num>诊号</Num>");
-                        Result.Append("<PatientName>" + patientName + "</PatientName>");
-                        Result.Append("<CardNo>" + cardNo + "</CardNo>");
+                        Result.Append("<PatientName>" + System.Security.SecurityElement.Escape(patientName) + "</PatientName>");
+                        Result.Append("<CardNo>" + System.Security.SecurityElement.Escape(cardNo) + "</CardNo>");
                         Result.Append("<DepartmentName>" + deptName + "</DepartmentName>");
                         Result.Append("<DoctorName>" + docDeptId + "</DoctorName>");
                         Result.Append("<ShowNo>" + showNo + "</ShowNo>");
@@ -818,7 +824,6 @@ namespace ARSWebService.ArsService_dortavik
        /// <returns></returns>
         public string cancelOrder(string action, string message)
         {
-            message = Json2Xml(message).InnerXml;
             string IsSendMobileSMS ="0";
             StringBuilder Result = new StringBuilder();
             Result.Append(@"<?xml version=""1.0"" encoding=""utf-8"" standalone=""yes"" ?>");
@@ -829,6 +834,7 @@ namespace ARSWebService.ArsService_dortavik
 
             try
             {
+                message = Json2Xml(message).InnerXml;
                 xmlDoc.LoadXml(message);
                 string hospitalMark = xmlDoc.SelectSingleNode("//Request//HospitalMark").InnerText;
                 string orderCode = xmlDoc.SelectSingleNode("//Request//OrderCode").InnerText;
@@ -876,7 +882,6 @@ namespace ARSWebService.ArsService_dortavik
        /// <returns></returns>
         public string queryOrdersStatus(string action, string message)
         {
-            message = Json2Xml(message).InnerXml;
             StringBuilder Result = new StringBuilder();
             Result.Append(@"<?xml version=""1.0"" encoding=""utf-8"" standalone=""yes"" ?>");
             Result.Append("<Response>");
@@ -888,6 +893,7 @@ namespace ARSWebService.ArsService_dortavik
             }
             try
             {
+                message = Json2Xml(message).InnerXml;
                 xmlDoc.LoadXml(message);
                 string hospitalMark = xmlDoc.SelectSingleNode("//Request//HospitalMark").InnerText;
                 string startDate = xmlDoc.SelectSingleNode("//Request//StartDate").InnerText;
@@ -1054,7 +1060,7 @@ namespace ARSWebService.ArsService_dortavik
             }
             catch (Exception ex)
             {
-                Result.Append("<ResultCode>0000</ResultCode>");
+                Result.Append("<ResultCode>1111</ResultCode>");
                 Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<Schedules>");
@@ -1228,7 +1234,7 @@ namespace ARSWebService.ArsService_dortavik
         private static void KeyValue2Xml(XmlElement node, KeyValuePair<string, object> Source)
         {
 
-            object value = Source.Value;
+            object value = Source.Value ?? "";
             if (value.GetType() == typeof(Dictionary<string, object>))
             {
                 foreach (KeyValuePair<string, object> kv in value as Dictionary<string, object>)

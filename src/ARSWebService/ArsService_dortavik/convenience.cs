@@ -447,6 +447,8 @@ namespace ARSWebService.ArsService_dortavik
                     }
                     else
                     {
+                        OutValue.Append("<ResultCode>0000</ResultCode>");
+                        OutValue.Append("<ResultMsg>成功</ResultMsg>");
                         OutValue.Append("<CycleNum>0</CycleNum>");
                         OutValue.Append("<TimeInfos>");
                         OutValue.Append("</TimeInfos>");
@@ -732,8 +734,8 @@ namespace ARSWebService.ArsService_dortavik
                             OutValue.Append("<RangeTime>" + StartTime + "-" + EndTime + "</RangeTime>");
                             OutValue.Append("<Fee>0</Fee>");
                             OutValue.Append("<Num>诊号</Num>");
-                            OutValue.Append("<PatientName>" + PatientName + "</PatientName>");
-                            OutValue.Append("<CardNo>" + CardNo + "</CardNo>");
+                            OutValue.Append("<PatientName>" + System.Security.SecurityElement.Escape(PatientName) + "</PatientName>");
+                            OutValue.Append("<CardNo>" + System.Security.SecurityElement.Escape(CardNo) + "</CardNo>");
                             OutValue.Append("<DepartmentName>" + deptName + "</DepartmentName>");
                             OutValue.Append("<DoctorName>" + docName + "</DoctorName>");
                             OutValue.Append("<ShowNo>" + showNo + "</ShowNo>");
@@ -747,7 +749,11 @@ namespace ARSWebService.ArsService_dortavik
                     var isTrue = bllpid.CheckTodayIsTrue("", model.DocId, model.RegisterTime2.ToString(),
                     model.TimeDianId, CardCode, model.IdCard.ToString(), model.RegisterMobile, 5,
                     sysUser.DeptId, rangeTime2.Substring(0, 5), isH);//判断该时段的真实性 true真实，false不真实
-                    if (CardCode == "")//判断是否就诊卡为空
+                    if (!isTrue)//时段不真实则不预约
+                    {
+                        ret = "";
+                    }
+                    else if (CardCode == "")//判断是否就诊卡为空
                     {
                         ret = fPInfo.InsertPatInfoForUnHasCard(model, IsSendMobileMsg, sysUser.DeptId);
                     }
@@ -786,8 +792,8 @@ namespace ARSWebService.ArsService_dortavik
                         
                         OutValue.Append("<Fee>0</Fee>");
                         OutValue.Append("<Num>诊号</Num>");
-                        OutValue.Append("<PatientName>" + PatientName + "</PatientName>");
-                        OutValue.Append("<CardNo>" + CardNo + "</CardNo>");
+                        OutValue.Append("<PatientName>" + System.Security.SecurityElement.Escape(PatientName) + "</PatientName>");
+                        OutValue.Append("<CardNo>" + System.Security.SecurityElement.Escape(CardNo) + "</CardNo>");
                         OutValue.Append("<DepartmentName>" + deptName + "</DepartmentName>");
                         OutValue.Append("<DoctorName>" + docName + "</DoctorName>");
                         OutValue.Append("<ShowNo>" + showNo + "</ShowNo>");
@@ -1084,7 +1090,7 @@ namespace ARSWebService.ArsService_dortavik
             }
             catch (Exception ex)
             {
-                OutValue.Append("<ResultCode>0000</ResultCode>");
+                OutValue.Append("<ResultCode>1111</ResultCode>");
                 OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<Schedules>");

@@ -87,7 +87,7 @@ namespace ARSWebService.ServiceForWisdomHealth
                     strExce.Clear();
                     strExce.Append("<?xml version=\"1.0\" encoding=\"" + Encoding.UTF8.BodyName + "\" ?><interface>");
                     strExce.Append("<code>1</code><message>");
-                    strExce.Append(ex.Message);
+                    strExce.Append(System.Security.SecurityElement.Escape(ex.Message));
                     strExce.Append("</message></interface>");
                     strRetn = strExce.ToString();
 

@@ -150,7 +150,9 @@ namespace ARSWebService.ArsService_dortavik.DBO
                     // ContentLength must equal the UTF-8 byte count rather than the character
                     // count, because Chinese text takes several bytes per character.
                     request.ContentLength=postData.Length;
-                    request.GetRequestStream().Write(postData,0,postData.Length);
+                    Stream requestStream = request.GetRequestStream();
+                    requestStream.Write(postData,0,postData.Length);
+                    requestStream.Close();
 
                     // GetResponse throws on HTTP error status and on timeout. Both are caught
                     // below, logged and rethrown.
