@@ -24,9 +24,8 @@ namespace ARSWebService.ArsService_dortavik
        //得取系统账户信息
        public Model.SystemUser GetSysUserForHLHT(string systemUserId)
        {
-           Common.SystemUserBL spstmtShare = new Common.SystemUserBL(new ZYUtilTools.HISDataObj(System.DateTime.Now));
-           Model.SystemUser systemUser = spstmtShare.GetSystemUserById(systemUserId);
-           return systemUser;
+           Common.SystemUserBL systemUserBL = new Common.SystemUserBL(new ZYUtilTools.HISDataObj(System.DateTime.Now));
+           return systemUserBL.GetSystemUserById(systemUserId);
        }
         public string queryDeptInfos(string InValue)
         {
@@ -116,7 +115,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<Departments>");
 
@@ -216,7 +215,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<Schedules>");
 
@@ -317,7 +316,7 @@ namespace ARSWebService.ArsService_dortavik
                 }
 
 
-                string watchScheduleIdList = sb1.Remove(sb1.Length - 1, 1).ToString();
+                string timeDianIdStr = sb1.Remove(sb1.Length - 1, 1).ToString();
 
                 string appointTodayHourLimit = "0";
                 if (isCanAppointmentToday == "1")
@@ -330,11 +329,11 @@ namespace ARSWebService.ArsService_dortavik
                 DataSet ds;
                 if (cycleId != "")
                 {
-                    ds = departmentBL.GetAppointTimesForCycleId(hospitalMark, serviceDate, departmentCode, cycleId, doctorCode, appointTodayHourLimit, sourceFlag, AppointmentLimitsByType, watchScheduleIdList, onlyDeptTimes, IsTimeDian);
+                    ds = departmentBL.GetAppointTimesForCycleId(hospitalMark, serviceDate, departmentCode, cycleId, doctorCode, appointTodayHourLimit, sourceFlag, AppointmentLimitsByType, timeDianIdStr, onlyDeptTimes, IsTimeDian);
                 }
                 else
                 {
-                    ds = departmentBL.GetAppointTimes(hospitalMark, serviceDate, departmentCode, sessionCode, doctorCode, appointTodayHourLimit, sourceFlag, AppointmentLimitsByType, watchScheduleIdList, onlyDeptTimes, IsTimeDian);
+                    ds = departmentBL.GetAppointTimes(hospitalMark, serviceDate, departmentCode, sessionCode, doctorCode, appointTodayHourLimit, sourceFlag, AppointmentLimitsByType, timeDianIdStr, onlyDeptTimes, IsTimeDian);
                 }
 
                 int MAX_DIAN = Convert.ToInt32(ds.Tables[1].Rows[0]["MAX_DIAN"]);
@@ -456,15 +455,14 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<TimeInfos>");
 
                 Result.Append("</TimeInfos>");
             }
             Result.Append("</Response>");
-            string XmlResult = Result.ToString();
-            return XmlResult;
+            return Result.ToString();
         }
 
 
@@ -545,14 +543,14 @@ namespace ARSWebService.ArsService_dortavik
                 string deptNameAndId = departmentBL.GetDeptNameByCode(departmentCode);
                 string deptId = deptNameAndId.Split(',')[0];
                 string deptName = deptNameAndId.Split(',')[1];
-                //新增 通过医生编码得医生科室ID
-                string dept = departmentBL.GetDocIdByDocCode(doctorCode, deptId);
-                string docSysId = dept.Split(',')[0];
-                string docDeptId = dept.Split(',')[1];
+                //通过医生编码得医生ID和姓名
+                string docIdAndDocName = departmentBL.GetDocIdByDocCode(doctorCode, deptId);
+                string docSysId = docIdAndDocName.Split(',')[0];
+                string docName = docIdAndDocName.Split(',')[1];
                 // 通过科室 时段 起始时间 终止时间 获取时间点ID
 
-                ZYHISBLLComm.ARS.AppointmentBL gjApp = new ZYHISBLLComm.ARS.AppointmentBL(hisData);
-                string timeDianId = gjApp.GetTimeDianIdByDeptId(docSysId, deptId, startTime, endTime, serviceDate);
+                ZYHISBLLComm.ARS.AppointmentBL appointBll = new ZYHISBLLComm.ARS.AppointmentBL(hisData);
+                string timeDianId = appointBll.GetTimeDianIdByDeptId(docSysId, deptId, startTime, endTime, serviceDate);
 
                 // 通过时间点ID查询时间点
                 string timeDian = "";
@@ -592,7 +590,7 @@ namespace ARSWebService.ArsService_dortavik
                     info.RegisterUnit = "";
                     info.RegisterPro = "";
                     info.RegisterBirth = "";
-                        if (AppointmentSource != "" && (object)AppointmentSource != null)
+                        if (AppointmentSource != "" && AppointmentSource != null)
                         {
                             info.AppointmentSource = int.Parse(AppointmentSource);
                         }
@@ -702,12 +700,12 @@ namespace ARSWebService.ArsService_dortavik
 
 
                     //HLHT判断是否已经收集过号,如果有直接返回一样的之前的序列号
-                    ZYARSBLL.PatAppointmentInfoBll gjAppointment = new ZYARSBLL.PatAppointmentInfoBll(hisData);
+                    ZYARSBLL.PatAppointmentInfoBll patAppointBll = new ZYARSBLL.PatAppointmentInfoBll(hisData);
                     ZYARSBLL.ARS.FPatInfo pat = new ZYARSBLL.ARS.FPatInfo(hisData);
 
                     if (!string.IsNullOrEmpty(recordId))
                     {
-                        string orderCode = gjAppointment.GetRegisterByRecordId(recordId, cardCode);
+                        string orderCode = patAppointBll.GetRegisterByRecordId(recordId, cardCode);
                         if (!string.IsNullOrEmpty(orderCode))
                         {
                             Result.Append("<ResultCode>0000</ResultCode>");
@@ -720,13 +718,13 @@ namespace ARSWebService.ArsService_dortavik
                             Result.Append("<PatientName>" + System.Security.SecurityElement.Escape(patientName) + "</PatientName>");
                             Result.Append("<CardNo>" + System.Security.SecurityElement.Escape(cardNo) + "</CardNo>");
                             Result.Append("<DepartmentName>" + deptName + "</DepartmentName>");
-                            Result.Append("<DoctorName>" + docDeptId + "</DoctorName>");
+                            Result.Append("<DoctorName>" + docName + "</DoctorName>");
                             Result.Append("<ShowNo>" + showNo + "</ShowNo>");
                             Result.Append("</Response>");
                             return Result.ToString();
                         }
                     }
-                    bool checkIsTrue = gjAppointment.CheckTodayIsTrue("", info.DocId, info.RegisterTime2.ToString(), info.TimeDianId, cardCode, info.IdCard.ToString(), info.RegisterMobile, 5, currentSysUser.DeptId, timeDian.Substring(0, 5), AppointTypeId);
+                    bool checkIsTrue = patAppointBll.CheckTodayIsTrue("", info.DocId, info.RegisterTime2.ToString(), info.TimeDianId, cardCode, info.IdCard, info.RegisterMobile, 5, currentSysUser.DeptId, timeDian.Substring(0, 5), AppointTypeId);
 
 
                     
@@ -777,7 +775,7 @@ namespace ARSWebService.ArsService_dortavik
                         Result.Append("<PatientName>" + System.Security.SecurityElement.Escape(patientName) + "</PatientName>");
                         Result.Append("<CardNo>" + System.Security.SecurityElement.Escape(cardNo) + "</CardNo>");
                         Result.Append("<DepartmentName>" + deptName + "</DepartmentName>");
-                        Result.Append("<DoctorName>" + docDeptId + "</DoctorName>");
+                        Result.Append("<DoctorName>" + docName + "</DoctorName>");
                         Result.Append("<ShowNo>" + showNo + "</ShowNo>");
                     }
                     else
@@ -800,7 +798,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append("<OrderCode></OrderCode>");
                 Result.Append("<ServiceDate></ServiceDate>");
                 Result.Append("<RangeTime></RangeTime>");
@@ -830,7 +828,6 @@ namespace ARSWebService.ArsService_dortavik
             Result.Append("<Response>");
 
             XmlDocument xmlDoc = new XmlDocument();
-            string appGuid = str(32);
 
             try
             {
@@ -846,12 +843,10 @@ namespace ARSWebService.ArsService_dortavik
                 {
                 }
                 String cancelReason = "1";
-                String wideLifeCancelTime = "";
-                Model.AppointmentRegister.RegisterInfo info = new Model.AppointmentRegister.RegisterInfo();
-                info.HospitalId = hospitalMark;
+                String errorMsg = "";
                 ZYARSBLL.PatAppointmentInfoBll pat = new ZYARSBLL.PatAppointmentInfoBll(new ZYUtilTools.HISDataObj(System.DateTime.Now));
                 
-                if (pat.UpdateAppointForHLHT(IsSendMobileSMS, orderCode, cancelReason, ref wideLifeCancelTime) || wideLifeCancelTime == "该预约记录已经作废！")
+                if (pat.UpdateAppointForHLHT(IsSendMobileSMS, orderCode, cancelReason, ref errorMsg) || errorMsg == "该预约记录已经作废！")
                 {
                      Result.Append("<ResultCode>0000</ResultCode>");
                     Result.Append("<ResultMsg>成功</ResultMsg>");
@@ -860,14 +855,14 @@ namespace ARSWebService.ArsService_dortavik
                 else
                 {
                     Result.Append("<ResultCode>1111</ResultCode>");
-                    Result.Append("<ResultMsg>失败" + wideLifeCancelTime + "</ResultMsg>");
+                    Result.Append("<ResultMsg>失败" + errorMsg + "</ResultMsg>");
                     Result.Append("<OrderCode></OrderCode>");
                 }
             }
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append("<OrderCode></OrderCode>");
             }
             Result.Append("</Response>");
@@ -921,7 +916,7 @@ namespace ARSWebService.ArsService_dortavik
                 decimal cycleId = 0;
                 if (cycles.Count > 0)
                 {
-                    cycleId = Convert.ToDecimal(cycles[0]);
+                    cycleId = cycles[0];
                 } 
                 #endregion
 
@@ -1018,15 +1013,14 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<OrderInfos>");
 
                 Result.Append("</OrderInfos>");
             }
             Result.Append("</Response>");
-            string XmlResult = Result.ToString();
-            return XmlResult;
+            return Result.ToString();
         }
 
         /// <summary>
@@ -1061,7 +1055,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<Schedules>");
 
@@ -1144,7 +1138,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 Result.Append("<ResultCode>1111</ResultCode>");
-                Result.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                Result.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 Result.Append(@"<CycleNum>0</CycleNum>");
                 Result.Append("<Doctors>");
 

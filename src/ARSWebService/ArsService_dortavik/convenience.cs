@@ -34,16 +34,14 @@ namespace ARSWebService.ArsService_dortavik
         public Model.SystemUser GetSysUser(string systemUserId)
         {
             SystemUserBL uBl = new SystemUserBL(hisDataObj);
-            Model.SystemUser sysUser = uBl.GetSystemUserById(systemUserId);
-            return  sysUser;
+            return uBl.GetSystemUserById(systemUserId);
         }
 
         private HISDataObj GetHisDataBoj(string HospitalMark)
         {
             hisDataObj = new HISDataObj(LocDataBaseInfo.GetDataBaseNow());
             AppointmentBL appointmentBl = new AppointmentBL(hisDataObj);
-            string HospitalId = appointmentBl.GetHospitalIdByMark(HospitalMark);
-            hisDataObj.HospitalId = HospitalId;
+            hisDataObj.HospitalId = appointmentBl.GetHospitalIdByMark(HospitalMark);
             return hisDataObj;
         }
 
@@ -133,7 +131,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<Departments>");
                 OutValue.Append("</Departments>");
@@ -234,7 +232,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<Schedules>");
                 OutValue.Append("</Schedules>");
@@ -327,32 +325,32 @@ namespace ARSWebService.ArsService_dortavik
                     cycleIdValue = Convert.ToDecimal(CycleId);
                 }
                 //根据排班信息查询出包含该医生的时点id
-                string _resThisDocTimeDianId = faceOutBll.GetThisDocTimeDianId(DoctorCode,DepartmentCode,cycleIdValue,ServiceDate);
+                string thisDocTimeDianId = faceOutBll.GetThisDocTimeDianId(DoctorCode,DepartmentCode,cycleIdValue,ServiceDate);
 
                 //将时点id 逗号分隔处理
                 StringBuilder sb=new StringBuilder();
-                string[] ads = _resThisDocTimeDianId.Split(',');
+                string[] ads = thisDocTimeDianId.Split(',');
                 foreach (string s1 in ads)
                 {
                     sb.Append("'" + s1+"',");
                 }
-                string _resTimeDianIdStr = sb.Remove(sb.Length - 1, 1).ToString();
+                string timeDianIdStr = sb.Remove(sb.Length - 1, 1).ToString();
 
-                string IsOpenAppointTime = "0";
+                string appointTodayHourLimit = "0";
                 if (IsCanAppointToday == "1")
                 {
-                    IsOpenAppointTime = ZYARSBLL.ConfigARS.GetConfigValueForValue("AppointmentTimeLimit", "AppointTodayHourLimit");
-                    IsOpenAppointTime = IsOpenAppointTime == "" ? "0" : IsOpenAppointTime;//当日挂号限制小时数
+                    appointTodayHourLimit = ZYARSBLL.ConfigARS.GetConfigValueForValue("AppointmentTimeLimit", "AppointTodayHourLimit");
+                    appointTodayHourLimit = appointTodayHourLimit == "" ? "0" : appointTodayHourLimit;//当日挂号限制小时数
                 }
                 DataSet ds;
                 //如果传了诊次，按照诊次查询时点   默认按照时段查询时点
                 if (CycleId != "")
                 {
-                    ds = dBl.GetAppointTimesForCycleId(HospitalMark, ServiceDate, DepartmentCode, CycleId, DoctorCode, IsOpenAppointTime, Source, setAppoLimitsByType, _resTimeDianIdStr, OnlyDeptTimesDeptIdList, TimeDianType);
+                    ds = dBl.GetAppointTimesForCycleId(HospitalMark, ServiceDate, DepartmentCode, CycleId, DoctorCode, appointTodayHourLimit, Source, setAppoLimitsByType, timeDianIdStr, OnlyDeptTimesDeptIdList, TimeDianType);
                 }
                 else
                 {
-                    ds = dBl.GetAppointTimes(HospitalMark, ServiceDate, DepartmentCode, SessionCode, DoctorCode, IsOpenAppointTime, Source, setAppoLimitsByType, _resTimeDianIdStr, OnlyDeptTimesDeptIdList, TimeDianType);
+                    ds = dBl.GetAppointTimes(HospitalMark, ServiceDate, DepartmentCode, SessionCode, DoctorCode, appointTodayHourLimit, Source, setAppoLimitsByType, timeDianIdStr, OnlyDeptTimesDeptIdList, TimeDianType);
                 }
                 int maxDian = Convert.ToInt32(ds.Tables[1].Rows[0]["MAX_DIAN"]);//当天最大号源数
                 if (ds != null && ds.Tables.Count > 0)
@@ -466,15 +464,14 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<TimeInfos>");
                 OutValue.Append("</TimeInfos>");
 
             }
             OutValue.Append("</Response>");
-            string strON = OutValue.ToString();
-            return strON;
+            return OutValue.ToString();
         }
 
         /// <summary>
@@ -719,12 +716,12 @@ namespace ARSWebService.ArsService_dortavik
                     hisDataObj.HospitalId = sysUser.HospitalId;
                     hisDataObj.DeptId = sysUser.DeptId;
                     hisDataObj.UserSysId = docId;
-                    PatAppointmentInfoBll bllpid = new PatAppointmentInfoBll(hisDataObj);
+                    PatAppointmentInfoBll patAppointBll = new PatAppointmentInfoBll(hisDataObj);
                     ZYARSBLL.ARS.FPatInfo fPInfo = new ZYARSBLL.ARS.FPatInfo(hisDataObj);
                     //防止同一病历号重复预约
                     if (!string.IsNullOrEmpty(RecordId))
                     {
-                        string registerIdOfInterface = bllpid.GetRegisterByRecordId(RecordId, CardCode);
+                        string registerIdOfInterface = patAppointBll.GetRegisterByRecordId(RecordId, CardCode);
                         if (!string.IsNullOrEmpty(registerIdOfInterface))//如果返回的不为空 则返回接口已经存在号源
                         {
                             OutValue.Append("<ResultCode>0000</ResultCode>");
@@ -746,8 +743,8 @@ namespace ARSWebService.ArsService_dortavik
                     }
 
 
-                    var isTrue = bllpid.CheckTodayIsTrue("", model.DocId, model.RegisterTime2.ToString(),
-                    model.TimeDianId, CardCode, model.IdCard.ToString(), model.RegisterMobile, 5,
+                    var isTrue = patAppointBll.CheckTodayIsTrue("", model.DocId, model.RegisterTime2.ToString(),
+                    model.TimeDianId, CardCode, model.IdCard, model.RegisterMobile, 5,
                     sysUser.DeptId, rangeTime2.Substring(0, 5), isH);//判断该时段的真实性 true真实，false不真实
                     if (!isTrue)//时段不真实则不预约
                     {
@@ -819,7 +816,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>"+ex.Message.ToString()+"</ResultMsg>");
+                OutValue.Append("<ResultMsg>"+ex.Message+"</ResultMsg>");
                 OutValue.Append("<OrderCode></OrderCode>");
                 OutValue.Append("<ServiceDate></ServiceDate>");
                 OutValue.Append("<RangeTime></RangeTime>");
@@ -871,7 +868,6 @@ namespace ARSWebService.ArsService_dortavik
 
                 string AppointCancelOperator = "1";
                 string errorMsg = "";
-                RegisterInfo model = new RegisterInfo();
                 hisDataObj = GetHisDataBoj(HospitalMark);
                 PatAppointmentInfoBll appointBll = new PatAppointmentInfoBll(hisDataObj);
                 if (appointBll.UpdateAppoint(isAppointCancelSendMobileMsg, OrderCode, AppointCancelOperator, ref errorMsg) || errorMsg == "该预约记录已经作废！")
@@ -890,7 +886,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>"+ex.Message.ToString()+"</ResultMsg>");
+                OutValue.Append("<ResultMsg>"+ex.Message+"</ResultMsg>");
                 OutValue.Append("<OrderCode></OrderCode>");
 
             }
@@ -948,15 +944,15 @@ namespace ARSWebService.ArsService_dortavik
                 string timePoint = Convert.ToDateTime(StartDate).ToString("HH:mm:ss");
 
                 DataTable dtTime = allTimesDs.Tables[0]; //时段
-                List<decimal> times = (from q in dtTime.AsEnumerable()
+                List<decimal> cycleIds = (from q in dtTime.AsEnumerable()
                                        where q["CYCLE_END"].ToString().CompareTo(timePoint) > 0
                                        select Convert.ToDecimal(q["CYCLE_ID"])).ToList();
-                decimal time = default(decimal);
-                if (times.Count > 0)
+                decimal cycleId = 0;
+                if (cycleIds.Count > 0)
                 {
-                    time = Convert.ToDecimal(times[0]);
+                    cycleId = cycleIds[0];
                 }
-                DataSet ds = dBl.GetOrdersStatus(HospitalMark, StartDate, EndDate, DateFlag, OrderCode, PatientName, Phone, CardNo, CardCode,time);
+                DataSet ds = dBl.GetOrdersStatus(HospitalMark, StartDate, EndDate, DateFlag, OrderCode, PatientName, Phone, CardNo, CardCode,cycleId);
                 //预约状态超时配置时间
                 double acTime = Convert.ToInt32(Common.ConfigMZYSZ.GetConfigValueForValue("AppointPatOutCall", "AppointPatWaitTime"));
                 //若未配置 则转换报错 数据为空
@@ -1040,15 +1036,14 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<OrderInfos>");
                 OutValue.Append("</OrderInfos>");
 
             }
             OutValue.Append("</Response>");
-            string strOS = OutValue.ToString();
-            return strOS;
+            return OutValue.ToString();
         }
 
         /// <summary>
@@ -1091,7 +1086,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<Schedules>");
                 OutValue.Append("</Schedules>");
@@ -1175,7 +1170,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
                 OutValue.Append("<CycleNum>0</CycleNum>");
                 OutValue.Append("<Doctors>");
                 OutValue.Append("</Doctors>");
@@ -1230,7 +1225,7 @@ namespace ARSWebService.ArsService_dortavik
             catch (Exception ex)
             {
                 OutValue.Append("<ResultCode>1111</ResultCode>");
-                OutValue.Append("<ResultMsg>" + ex.Message.ToString() + "</ResultMsg>");
+                OutValue.Append("<ResultMsg>" + ex.Message + "</ResultMsg>");
             }
             OutValue.Append("</Response>");
             return OutValue.ToString();
