@@ -98,7 +98,7 @@ namespace ARSWebService
                 strServece.Append("<RespMessage>成功</RespMessage>");
                 foreach (DataRow item in dr)
                 {
-                    DataSet clinicDeptRegCostInfoResult = apptBll.GetAppRecord(strHosId, item["DEPT_ID"].ToString(), "", Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_START"].ToString()), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_END"].ToString()), false);
+                    DataSet patRecord = apptBll.GetAppRecord(strHosId, item["DEPT_ID"].ToString(), "", Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_START"].ToString()), Convert.ToDateTime(item["WORK_DATE"].ToString() + " " + item["CYCLE_END"].ToString()), false);
                     strServece.Append("<Dept><Code>" + item["DEPT_ID"].ToString());
                     strServece.Append("</Code><Name>" + System.Security.SecurityElement.Escape(item["DEPT_NAME"].ToString()));
                     strServece.Append("</Name><ParientID>" + item["PARENT_DEPT_ID"].ToString());
@@ -107,9 +107,9 @@ namespace ARSWebService
                     strServece.Append("<TimeBegin>" + item["CYCLE_START"].ToString() + "</TimeBegin>");
                     strServece.Append("<TimeEnd>" + item["CYCLE_END"].ToString() + "</TimeEnd>");
 
-                    if (clinicDeptRegCostInfoResult != null && clinicDeptRegCostInfoResult.Tables[0].Rows.Count > 0)
+                    if (patRecord != null && patRecord.Tables[0].Rows.Count > 0)
                     {
-                        strServece.Append("<Count>" + (Convert.ToDecimal(item["COUNTS"]) - clinicDeptRegCostInfoResult.Tables[0].Rows.Count) + "</Count>");
+                        strServece.Append("<Count>" + (Convert.ToDecimal(item["COUNTS"]) - patRecord.Tables[0].Rows.Count) + "</Count>");
                     }
                     else
                     {
@@ -164,7 +164,7 @@ namespace ARSWebService
                 string strDeptCode = "";
                 string strDocCode = "";
                 string strDocName = "";
-                DataSet deptResult = new DataSet();
+                DataSet docResult = new DataSet();
                 DataRow[] dr = null;
                 AppointmentDeptInfoBll apptBll;
 
@@ -196,7 +196,7 @@ namespace ARSWebService
                     {
                         //门诊预约
                         case "3":
-                            deptResult = apptBll.GetCanAppointmentDocs(strHosId, DateTime.Now, DateTime.Now.AddDays(7));
+                            docResult = apptBll.GetCanAppointmentDocs(strHosId, DateTime.Now, DateTime.Now.AddDays(7));
                             break;
                         default:
                             throw new Exception("-14444_不支持此类型查询");
@@ -207,7 +207,7 @@ namespace ARSWebService
                     throw new Exception("-14444_未开启排班功能");
                 }
 
-                if (deptResult != null)
+                if (docResult != null)
                 {
                     string strFilter = "DOC_NAME LIKE '%" + strDocName.Replace("'", "''") + "%'";
                     if (strDeptCode != "")
@@ -218,7 +218,7 @@ namespace ARSWebService
                     {
                         strFilter += " AND DOC_ID = '" + strDocCode.Replace("'", "''") + "'";
                     }
-                    dr = deptResult.Tables[0].Select(strFilter);
+                    dr = docResult.Tables[0].Select(strFilter);
                     strServece.Append("<RespCode>10000</RespCode>");
                     strServece.Append("<RespMessage>成功</RespMessage>");
                     foreach (DataRow item in dr)
@@ -476,8 +476,7 @@ namespace ARSWebService
                     infoModel.AppointTime = DateTime.Now;
                     infoModel.RegisterTime2 = Convert.ToDateTime(xmlDoc.SelectSingleNode("/data/AppointmentLongTime").InnerText);
 
-                    string strResult = bllInfo.InsertPatInfoForUnHasCard(infoModel, "0", "");
-                    bResult = strResult.Split('|')[0] == "1" ? true : false;
+                    bResult = bllInfo.InsertPatInfoForUnHasCard(infoModel, "0", "").Split('|')[0] == "1";
                 }
 
                 if (bResult)

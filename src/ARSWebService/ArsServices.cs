@@ -200,8 +200,7 @@ namespace ARSWebService
         public Model.SystemUser GetSysUser(string systemUserId)
         {
             Common.SystemUserBL systemUserBL = new Common.SystemUserBL(hisDataObj);
-            Model.SystemUser systemUser = systemUserBL.GetSystemUserById(systemUserId);
-            return systemUser;
+            return systemUserBL.GetSystemUserById(systemUserId);
         }
 
       

@@ -18,10 +18,6 @@ namespace ARSWebService.ArsService_dortavik
     public class ServiceforHuLianHuTongBLARS : AbstractBLL
     {
         #region 构造函数
-
-        /// <summary>
-        /// Kept from the constructor; none of the query methods shown read it.
-        /// </summary>
         private HISDataObj hISDataObj;    //HIS数据
 
 
@@ -127,8 +123,8 @@ namespace ARSWebService.ArsService_dortavik
             WebServiceIntercommection webServiceIntercommection = new WebServiceIntercommection();
             // The action name must match a key handled in ExecHIPMessageServer, or the default ESB
             // URL is used.
-            string JsonResult = webServiceIntercommection.ExecHIPMessageServer("PatientRegistryFindCandidatesQuery", pRPA_IN201305UV02.ToString());
-            SetReturnXml(true, JsonResult);
+            string responseXml = webServiceIntercommection.ExecHIPMessageServer("PatientRegistryFindCandidatesQuery", pRPA_IN201305UV02.ToString());
+            SetReturnXml(true, responseXml);
         }
 
 
@@ -155,11 +151,11 @@ namespace ARSWebService.ArsService_dortavik
                 ErrorStr = "解析响应xml时，格式分析失败!";
                 try
                 {
-                    string actioncode = regex.Match(xmlstr).Groups[1].Value;
+                    string typeCode = regex.Match(xmlstr).Groups[1].Value;
 
                     // The typeCode match ignores case and strips quotes, so "aa" also counts as
                     // accepted. An absent tag yields "" and falls to the failure branch.
-                    if (actioncode.Replace("\"", string.Empty).ToUpper() == "AA")
+                    if (typeCode.Replace("\"", string.Empty).ToUpper() == "AA")
                     {
                         this.IsSucc = true;
                         this.ErrorStr = string.Empty;
@@ -245,8 +241,8 @@ namespace ARSWebService.ArsService_dortavik
             PRPM_IN306010UV01.SenderId = xml.SelectSingleNode("//data//SenderId").InnerText;
 
             WebServiceIntercommection webServiceIntercommection = new WebServiceIntercommection();
-            string JsonResult = webServiceIntercommection.ExecHIPMessageServer("ProviderDetailsQuery", PRPM_IN306010UV01.ToString());
-            SetReturnXml(true, JsonResult);
+            string responseXml = webServiceIntercommection.ExecHIPMessageServer("ProviderDetailsQuery", PRPM_IN306010UV01.ToString());
+            SetReturnXml(true, responseXml);
         }
         #endregion
         #region OrganizationDetailQuery 组织机构详细信息查询
@@ -285,8 +281,8 @@ namespace ARSWebService.ArsService_dortavik
             PRPM_IN406010UV01.SenderId = xml.SelectSingleNode("//data//SenderId").InnerText;
 
             WebServiceIntercommection webServiceIntercommection = new WebServiceIntercommection();
-            string JsonResult = webServiceIntercommection.ExecHIPMessageServer("OrganizationDetailQuery", PRPM_IN406010UV01.ToString());
-            SetReturnXml(true, JsonResult);
+            string responseXml = webServiceIntercommection.ExecHIPMessageServer("OrganizationDetailQuery", PRPM_IN406010UV01.ToString());
+            SetReturnXml(true, responseXml);
         }
         #endregion
         private static DataSet DictInternational = null;

@@ -91,7 +91,7 @@ namespace ARSWebService.ServiceForWisdomHealth
                     strExce.Append("</message></interface>");
                     strRetn = strExce.ToString();
 
-                    blObj.AddErrorLog(strVar,strRetn.ToString(), "", strFunCode, strFunCode + "执行异常");                    
+                    blObj.AddErrorLog(strVar,strRetn, "", strFunCode, strFunCode + "执行异常");                    
                 }
             }
             else

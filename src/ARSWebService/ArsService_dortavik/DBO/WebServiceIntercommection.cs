@@ -41,9 +41,7 @@ namespace ARSWebService.ArsService_dortavik.DBO
             // "" without posting anything.
             WebUrlWay = ZYARSBLL.ConfigARSForHLHT.GetConfigValueForValue("ARSHuLianHuTongServersConfig", "HlHtWebServersWay") == "1" ? "1" : "0";
 
-            string URL = ZYARSBLL.ConfigARSForHLHT.GetConfigValueForValue("ARSHuLianHuTongServersConfig", "ARSWcfUrl");
-
-            WebUrlGuest = URL;
+            WebUrlGuest = ZYARSBLL.ConfigARSForHLHT.GetConfigValueForValue("ARSHuLianHuTongServersConfig", "ARSWcfUrl");
 
             WebUrlUserName = ZYARSBLL.ConfigARSForHLHT.GetConfigValueForValue("ARSHuLianHuTongServersConfig", "HlHtWebServersUserName");
             WebUrlPassWord = ZYARSBLL.ConfigARSForHLHT.GetConfigValueForValue("ARSHuLianHuTongServersConfig", "HlHtWebServersPassWord");
