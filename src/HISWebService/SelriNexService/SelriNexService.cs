@@ -107,14 +107,14 @@ namespace HISWebService.SelriNexService
                 }
                 foreach (AppointmentInfo info in appointmentInfos.infoList)
                 {
-                    string ButtonStr = appointmentBL.GetTimeDianIdByDeptId(info.deptId, info.startTime, info.endTime, info.appointmentDate);
-                    if (ButtonStr != "")
+                    string timeDianId = appointmentBL.GetTimeDianIdByDeptId(info.deptId, info.startTime, info.endTime, info.appointmentDate);
+                    if (timeDianId != "")
                     {
                         if (appointmentBL.InsertPatInfoForUnHasCard(info.appointmentId, info.certificateNo, info.appointerName, info.sex, "", "", "", "", info.phone, info.tel))
                         {
                             //insert the appoint info for hisService.realcount
                             bool flag = appointmentBL.InsertRealCountForDoc(info.appointmentId, info.certificateNo, info.docId, info.appointmentDate,
-                                                                            info.startTime, info.deptId, info.appointmentSource, ButtonStr);
+                                                                            info.startTime, info.deptId, info.appointmentSource, timeDianId);
                             if (!flag)
                             {
                                 throw new Exception("写入预约信息失败！");
@@ -153,9 +153,9 @@ namespace HISWebService.SelriNexService
         {
             ZYHISBLLComm.WebServiceForSelriNex wsForSelriNex = new ZYHISBLLComm.WebServiceForSelriNex(null);
             string license = wsForSelriNex.GetLicense(jgdm, zhlx, zhm, mm, param).license;
-            DocInfoAndSchedulingInfos rrr = wsForSelriNex.GetDocInfoAndSchedulingInfo(license, jgdm, yydm, zkdm, ysxm, sfyy, paramSched);
+            DocInfoAndSchedulingInfos schedulingInfos = wsForSelriNex.GetDocInfoAndSchedulingInfo(license, jgdm, yydm, zkdm, ysxm, sfyy, paramSched);
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (var info in rrr.infoList)
+            foreach (var info in schedulingInfos.infoList)
             {
                 dic.Add(info.userSysId, info.deptId);
             }
@@ -209,7 +209,6 @@ namespace HISWebService.SelriNexService
             ZYHISBLLComm.WebServiceForSelriNex wsForSelriNex = new ZYHISBLLComm.WebServiceForSelriNex(null);
             string license = wsForSelriNex.GetLicense(jgdm, zhlx, zhm, mm, param).license;
             AppointmentInfos dst = wsForSelriNex.AppointmentNotOwer(license, jgdm, pbid, xm, xb, csrq, klx, kh, zjlx, zjhm, lxdh, sjhm, paramSched);
-            ZYHISBLLComm.ARS.AppointmentBL aBL = new ZYHISBLLComm.ARS.AppointmentBL(hisDataObj);
             if (dst != null && dst.count > 0)
             {
                 flag = true;
@@ -242,13 +241,13 @@ namespace HISWebService.SelriNexService
             {
                 foreach (AppointmentInfo appointinfo in dst.infoList)
                 { 
-                    string ButtonStr = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
-                    if (ButtonStr != "")
+                    string timeDianId = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
+                    if (timeDianId != "")
                     {
                         if (aBL.InsertPatInfoForUnHasCard(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.appointerName, appointinfo.sex, "", "", "", "", appointinfo.phone, appointinfo.tel))
                         {
                             flag = aBL.InsertRealCountForDoc(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.docId, appointinfo.appointmentDate,
-                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, ButtonStr);
+                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, timeDianId);
                         }
                     }
                 }
@@ -284,13 +283,13 @@ namespace HISWebService.SelriNexService
             {
                 foreach (AppointmentInfo appointinfo in dst.infoList)
                 {
-                    string ButtonStr = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
-                    if (ButtonStr != "")
+                    string timeDianId = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
+                    if (timeDianId != "")
                     {
                         if (aBL.InsertPatInfoForUnHasCard(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.appointerName, appointinfo.sex, "", "", "", "", appointinfo.phone, appointinfo.tel))
                         {
                             flag = aBL.InsertRealCountForDoc(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.docId, appointinfo.appointmentDate,
-                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, ButtonStr);
+                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, timeDianId);
                         }
                     }
                 }
@@ -323,13 +322,13 @@ namespace HISWebService.SelriNexService
             {
                 foreach (AppointmentInfo appointinfo in dst.infoList)
                 {
-                    string ButtonStr = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
-                    if (ButtonStr != "")
+                    string timeDianId = aBL.GetTimeDianIdByDeptId(appointinfo.deptId, appointinfo.startTime, appointinfo.endTime, appointinfo.appointmentDate);
+                    if (timeDianId != "")
                     {
                         if (aBL.InsertPatInfoForUnHasCard(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.appointerName, appointinfo.sex, "", "", "", "", appointinfo.phone, appointinfo.tel))
                         {
                             flag = aBL.InsertRealCountForDoc(appointinfo.appointmentId, appointinfo.certificateNo, appointinfo.docId, appointinfo.appointmentDate,
-                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, ButtonStr);
+                                                                            appointinfo.startTime, appointinfo.deptId, appointinfo.appointmentSource, timeDianId);
                         }
                     }
                 }
